@@ -1,0 +1,90 @@
+using Unity.Entities;
+using UnityEngine;
+using CalnoNex.Ground;
+using CalnoNex.Input;
+using Unity.Collections;
+using Unity.Jobs;
+using Unity.Mathematics;
+
+/// <summary>
+/// Runs after velocities are applied, so the recorded impact speed is this frame's vertical
+/// velocity.
+/// </summary>
+[UpdateAfter(typeof(RigidbodyVelocitySystem))]
+public class GroundPlayerSystem : JobComponentSystem
+{
+	struct GroundPlayerJob : IJobParallelFor
+	{
+		[ReadOnly]
+		public EntityArray Entities;
+		[ReadOnly]
+		public ComponentDataArray<Velocity> Velocities;
+		[ReadOnly]
+		public ComponentDataArray<GroundDistanceData> Distances;
+		public EntityCommandBuffer.Concurrent EntityCommandBuffer;
+
+		public float CurrentTime;
+
+		public void Execute(int index)
+		{
+			// Only distances from 0 up to groundableHeight count as landed; negative values mean
+			// no ground was found.
+			if(Distances[index].distance > Distances[index].groundableHeight || Distances[index].distance < 0.0f)
+			{
+				return;
+			}
+
+			// The add is recorded in the barrier's buffer and played back later, so Grounded does
+			// not appear during this job.
+			EntityCommandBuffer.AddComponent(
+				index, Entities[index], 
+				new Grounded {
+					LandedAt = CurrentTime, 
+					normal = Distances[index].normal, 
+					impactSpeed = Velocities[index].y
+				}
+			);
+		}
+	}
+
+	[Inject] 
+	Data _data;
+
+	[Inject] 
+	GroundPlayerBarrier _barrier;
+
+	protected override JobHandle OnUpdate(JobHandle inputDeps)
+	{
+		var time = Time.time;
+		var job = new GroundPlayerJob
+		{
+			Entities = _data.Entities,
+			EntityCommandBuffer = _barrier.CreateCommandBuffer().ToConcurrent(),
+
+			Distances = _data.Distances,
+			Velocities = _data.Velocities,
+			CurrentTime = time
+		};
+		// Batches of 64 entities per worker.
+		var jobHandle = job.Schedule(_data.Length, 64, inputDeps);
+		return jobHandle;
+	}
+
+	struct Data
+	{
+		public readonly int Length;
+		public EntityArray Entities;
+		public ComponentDataArray<GroundDistanceData> Distances;
+		public ComponentDataArray<Velocity> Velocities;
+		/// <summary>
+		/// Entities already grounded, input-disabled or dashing are excluded, so landing is
+		/// recorded once per touchdown and never mid-dash.
+		/// </summary>
+		public SubtractiveComponent<Grounded> Groundeds;
+		public SubtractiveComponent<InputDisabled> DisabledInputs;
+		public SubtractiveComponent<Dashing> _d;
+	}
+}
+
+public class GroundPlayerBarrier : BarrierSystem 
+{}
