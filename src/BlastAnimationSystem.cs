@@ -74,7 +74,7 @@ public class BlastAnimationSystem : ComponentSystem
 
 			// A deflect animation is left to finish.
 			if (!_data.Animators [i].anim.IsPlaying ("BlastDeflecting")) {
-				var clip = _data.Animators [0].anim.GetClipByName ("Blast");
+				var clip = _data.Animators [i].anim.GetClipByName ("Blast");
 
 				// Starting the clip at the time since StartedAt, at 16 fps, keeps it in step with
 				// the beam instead of restarting it every frame.

@@ -88,3 +88,75 @@ public class GroundPlayerSystem : JobComponentSystem
 
 public class GroundPlayerBarrier : BarrierSystem 
 {}
+
+/// <summary>
+/// Measures the ground under each entity with a ray from its position along its gravity on
+/// groundLayer: distance, normal and groundHeight (the surface's height against gravity), or
+/// distance -1 when no ground is found.
+/// </summary>
+[UpdateAfter(typeof(PhyisicsSumulationSystem))]
+public class GroundDistanceSystem : ComponentSystem
+{
+	struct Data
+	{
+		public readonly int Length;
+		public ComponentDataArray<Position2D> Positions;
+		public ComponentDataArray<GravityDirection> Gravities;
+		public ComponentDataArray<GroundDistanceData> Distances;
+	}
+
+	[Inject]
+	Data _data;
+
+	protected override void OnUpdate()
+	{
+		for (int i = 0; i < _data.Length; i++)
+		{
+			var d = _data.Distances[i];
+			Vector2 origin = _data.Positions[i].Value;
+			Vector2 down = ((Vector2)_data.Gravities[i].Value).normalized;
+			var hit = Physics2D.Raycast(origin, down, Mathf.Infinity, d.groundLayer);
+			if (hit.collider != null)
+			{
+				d.distance = hit.distance;
+				d.normal = hit.normal;
+				d.groundHeight = Vector2.Dot(hit.point, -down);
+			}
+			else
+			{
+				d.distance = -1f;
+			}
+			_data.Distances[i] = d;
+		}
+	}
+}
+
+/// <summary>
+/// The mirror of GroundPlayerSystem: Grounded goes once the ground is out of reach.
+/// </summary>
+[UpdateAfter(typeof(GroundDistanceSystem))]
+public class UngroundPlayerSystem : ComponentSystem
+{
+	struct Data
+	{
+		public readonly int Length;
+		public EntityArray Entities;
+		public ComponentDataArray<GroundDistanceData> Distances;
+		public ComponentDataArray<Grounded> Groundeds;
+	}
+
+	[Inject]
+	Data _data;
+
+	protected override void OnUpdate()
+	{
+		for (int i = 0; i < _data.Length; i++)
+		{
+			var d = _data.Distances[i];
+			if (d.distance < 0f || d.distance > d.groundableHeight)
+			{
+				PostUpdateCommands.RemoveComponent<Grounded>(_data.Entities[i]);
+			}
+		}
+	}
+}

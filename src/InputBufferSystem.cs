@@ -64,7 +64,7 @@ public class InputBufferSystem : ComponentSystem
 
 		for (var i = 0; i < _toBuffer.Length; i++)
 		{
-			localSpecificInputs[i] = _toBuffer.LocalInputs[i];
+			localSpecificInputs[i] = (PlayerInput)_toBuffer.LocalInputs[i];
 		}
 
 		for (var i = 0; i < _aiPlayers.Length; i++)

@@ -410,9 +410,7 @@ public class LandedAttackSystem : ComponentSystem
             var landed = _fireballers.LandedAttacks[i];
             stamina.currentStamina = math.min(math.max(stamina.currentStamina - landed.AttackStrength * 2, -stamina.maxStamina), stamina.currentStamina);
             _fireballers.Staminas[i] = stamina;
-            // This removes Blasting, not Fireballing, even though the filter matches on
-            // Fireballing.
-            PostUpdateCommands.RemoveComponent<Blasting>(_fireballers.Entities[i]);
+            PostUpdateCommands.RemoveComponent<Fireballing>(_fireballers.Entities[i]);
         }
 
         for (int i = 0; i < _blockers.Length; i++)

@@ -30,6 +30,17 @@ public class PlayerAttackingSystem : ComponentSystem
         public SubtractiveComponent<AttackLanded> HasBeenHit;
     }
     [Inject] private ChargingFilter _chargers;
+
+    struct SpecialChargingFilter
+    {
+        public readonly int Length;
+        public EntityArray Entities;
+        public ComponentArray<AnimatorComponent> Animators;
+        public ComponentDataArray<PlayerInput> Inputs;
+        public ComponentDataArray<SpecialCharging> Chargers;
+        public SubtractiveComponent<HitLocked> _locked;
+    }
+    [Inject] private SpecialChargingFilter _specialChargers;
     
     struct PotentialTargets
     {
@@ -80,7 +91,7 @@ public class PlayerAttackingSystem : ComponentSystem
             // Only acts on the update the attack button is Released or idle; Pressed and Held keep
             // charging.
             if (input != PlayerInput.ButtonState.State.Released 
-                && input != PlayerInput.ButtonState.State.None)
+                && input != PlayerInput.ButtonState.State.Null)
             {
                 continue;
             }
@@ -168,6 +179,31 @@ public class PlayerAttackingSystem : ComponentSystem
                 CRBootstrap.Settings.PlayDashSound(speed);
                 PostUpdateCommands.AddComponent(_chargers.Entities[i], dash);
             }
+        }
+
+        // Releasing special fires a beam after a hold of 0.5 s or more, else a fireball, aimed
+        // along the last stick direction or the facing.
+        for (int i = 0; i < _specialChargers.Length; i++)
+        {
+            var special = _specialChargers.Inputs[i].specialButtonState.state;
+            if (special != PlayerInput.ButtonState.State.Released
+                && special != PlayerInput.ButtonState.State.Null)
+            {
+                continue;
+            }
+
+            PostUpdateCommands.RemoveComponent<SpecialCharging>(_specialChargers.Entities[i]);
+            var heldTime = time - _specialChargers.Chargers[i].StartedAt;
+            var aim = _specialChargers.Inputs[i].lastDirection;
+            if (aim == Vector2.zero)
+            {
+                aim = new Vector2(_specialChargers.Animators[i].anim.Sprite.FlipX ? -1f : 1f, 0f);
+            }
+
+            if (heldTime >= 0.5f)
+                PostUpdateCommands.AddComponent(_specialChargers.Entities[i], new ShouldBlast { Direction = aim, HeldTime = heldTime });
+            else
+                PostUpdateCommands.AddComponent(_specialChargers.Entities[i], new ShouldFireball { Direction = aim, HeldTime = heldTime });
         }
 
         for (int j = 0; j < _unCharge.Length; j++)

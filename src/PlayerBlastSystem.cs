@@ -137,6 +137,7 @@ public class PlayerBlastSystem : ComponentSystem
                 Damage = 100f
             };
             fireballPositions.Add(spawnData);
+            firedBlastSpawns.Add(spawnData);
             // The entity is destroyed through the command buffer, because destroying it directly
             // would change the injected arrays while the loop is still reading them.
             PostUpdateCommands.DestroyEntity(_data.Entities[i]);
@@ -188,7 +189,7 @@ public class PlayerBlastSystem : ComponentSystem
             BlastSpawnSystem.PostBeam(bs);
         }
 
-        // Nothing adds to firedBlastSpawns in this method, so this loop does not run.
+        // Each fired beam's attack, at the beam's centre.
         foreach (var blastSpawn in firedBlastSpawns)
         {
             GroundHitSpawnSystem.SpawnFireballHit(blastSpawn);

@@ -80,9 +80,9 @@ public class PlayerBlockingSystem : ComponentSystem
             s.currentStamina -= 40f * Time.deltaTime * CRBootstrap.Settings.AbilityStaminaUsageRate;
             _unblock.Staminas[i] = s;
             var input = _unblock.Inputs[i];
-            // Blocking continues while the button is Pressed or Held; Released or None ends it.
+            // Blocking continues while the button is Pressed or Held; Released or Null ends it.
             if (input.blockButtonState.state != PlayerInput.ButtonState.State.Released 
-                && input.blockButtonState.state != PlayerInput.ButtonState.State.None)
+                && input.blockButtonState.state != PlayerInput.ButtonState.State.Null)
             {
                 continue;
             }

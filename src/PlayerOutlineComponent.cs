@@ -21,7 +21,7 @@ public class PlayerOutlineComponent : MonoBehaviour {
 		} else {
 			alpha = pocc.Value.alpha;
 		}
-		outliner.color = color;
+		outliner.color = new Color(color.r, color.g, color.b, alpha);
 		
 	}
 }

@@ -17,6 +17,40 @@ public class ReenableInputSystem : ComponentSystem
 	[Inject]
 	DisabledFilter _disabledInputs;
 
+	struct HitLockedFilter
+	{
+		public readonly int Length;
+		public EntityArray Entities;
+		public ComponentDataArray<HitLocked> Locks;
+	}
+
+	struct StaggeredFilter
+	{
+		public readonly int Length;
+		public EntityArray Entities;
+		public ComponentDataArray<Staggered> Staggers;
+	}
+
+	struct RecentlyJoinedFilter
+	{
+		public readonly int Length;
+		public EntityArray Entities;
+		public ComponentDataArray<RecentlyJoined> Joins;
+	}
+
+	struct AwaitingInputFilter
+	{
+		public readonly int Length;
+		public EntityArray Entities;
+		public ComponentDataArray<AwaitingInput> Waits;
+		public ComponentDataArray<PlayerInput> Inputs;
+	}
+
+	[Inject] HitLockedFilter _locked;
+	[Inject] StaggeredFilter _staggered;
+	[Inject] RecentlyJoinedFilter _joined;
+	[Inject] AwaitingInputFilter _awaiting;
+
 	protected override void OnUpdate()
 	{
 		//Loop through the diabled input filter (components found with InputDisabled) and reduce their TTL
@@ -33,6 +67,61 @@ public class ReenableInputSystem : ComponentSystem
 				PostUpdateCommands.RemoveComponent<InputDisabled>(_disabledInputs.Entities[i]);
 			}
 			_disabledInputs.Disabled[i] = disabled;
+		}
+
+		// Hit-pause ends once TTL seconds have passed since it started.
+		for(var i = 0; i < _locked.Length; i++)
+		{
+			if(Time.time - _locked.Locks[i].StartedAt >= _locked.Locks[i].TTL)
+			{
+				PostUpdateCommands.RemoveComponent<HitLocked>(_locked.Entities[i]);
+			}
+		}
+
+		for(var i = 0; i < _staggered.Length; i++)
+		{
+			Staggered staggered = _staggered.Staggers[i];
+			staggered.TTL -= randomVariable;
+			if(staggered.TTL <= 0)
+			{
+				PostUpdateCommands.RemoveComponent<Staggered>(_staggered.Entities[i]);
+			}
+			_staggered.Staggers[i] = staggered;
+		}
+
+		for(var i = 0; i < _joined.Length; i++)
+		{
+			RecentlyJoined joined = _joined.Joins[i];
+			joined.TTL -= randomVariable;
+			if(joined.TTL <= 0)
+			{
+				PostUpdateCommands.RemoveComponent<RecentlyJoined>(_joined.Entities[i]);
+			}
+			_joined.Joins[i] = joined;
+		}
+
+		// A new spawn waits until it runs out of time or any button is down, then loses its
+		// spawn invincibility.
+		var manager = World.Active.GetOrCreateManager<EntityManager>();
+		for(var i = 0; i < _awaiting.Length; i++)
+		{
+			AwaitingInput awaiting = _awaiting.Waits[i];
+			awaiting.TTL -= randomVariable;
+			_awaiting.Waits[i] = awaiting;
+			var anyButton = false;
+			foreach(var button in _awaiting.Inputs[i].buttonStates())
+			{
+				anyButton |= button.state == PlayerInput.ButtonState.State.Pressed || button.state == PlayerInput.ButtonState.State.Held;
+			}
+			if(awaiting.TTL > 0 && !anyButton)
+			{
+				continue;
+			}
+			PostUpdateCommands.RemoveComponent<AwaitingInput>(_awaiting.Entities[i]);
+			if(manager.HasComponent<Invincible>(_awaiting.Entities[i]))
+			{
+				PostUpdateCommands.SetComponent(_awaiting.Entities[i], new Invincible { TTL = 0 });
+			}
 		}
 	}
 }

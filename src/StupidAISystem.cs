@@ -86,8 +86,6 @@ public class StupidAISystem : ComponentSystem
             if (brain.CoolDown <= 0)
             {
                 brain.CoolDown = Random.Range(0.05f, 0.5f);
-                // The input is not written back on this path, so the AI keeps the input it had
-                // before.
                 _aiPlayers.Brains[i] = brain;
             }
             else
@@ -113,6 +111,7 @@ public class StupidAISystem : ComponentSystem
                 if (input.jumpButtonState.state == PlayerInput.ButtonState.State.Pressed)
                     input.jumpButtonState.state = PlayerInput.ButtonState.State.Held;
                 _aiPlayers.Brains[i] = brain;
+                _aiPlayers.Inputs[i] = new AIInput {Value = input};
                 continue;
             }
 

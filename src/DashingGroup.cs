@@ -1,0 +1,6 @@
+/// <summary>
+/// Update group for the charging and dashing systems.
+/// </summary>
+public class DashingGroup
+{
+}
