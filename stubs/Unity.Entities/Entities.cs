@@ -197,7 +197,7 @@ namespace Unity.Entities
 	{
 		World world;
 		bool running;
-		List<KeyValuePair<FieldInfo, Func<object>>> injections;
+		List<(FieldInfo field, Func<object> fill, FieldInfo length)> injections;
 
 		internal void Create(World w)
 		{
@@ -228,16 +228,15 @@ namespace Unity.Entities
 			if (injections == null)
 				injections = GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
 					.Where(f => f.IsDefined(typeof(InjectAttribute)))
-					.Select(f => new KeyValuePair<FieldInfo, Func<object>>(f, Injector(f.FieldType)))
+					.Select(f => (f, Injector(f.FieldType), f.FieldType.GetField("Length", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
 					.ToList();
 			bool filters = false, any = false;
 			foreach (var i in injections) {
-				var value = i.Value();
-				i.Key.SetValue(this, value);
-				var length = value.GetType().GetField("Length", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (length == null) continue;
+				var value = i.fill();
+				i.field.SetValue(this, value);
+				if (i.length == null) continue;
 				filters = true;
-				any |= (int)length.GetValue(value) > 0;
+				any |= (int)i.length.GetValue(value) > 0;
 			}
 			return !filters || any;
 		}

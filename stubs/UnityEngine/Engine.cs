@@ -23,7 +23,7 @@ namespace UnityEngine
 		static readonly List<Component> pendingStart = new List<Component>();
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<int, Action> scenes = new Dictionary<int, Action>();
-		static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
 		static int? sceneToLoad;
 		internal static int activeScene;
 
@@ -102,7 +102,7 @@ namespace UnityEngine
 
 		internal static MethodInfo FindMessage(Type type, string name, int parameterCount)
 		{
-			string key = type.FullName + ":" + name + ":" + parameterCount;
+			var key = (type, name, parameterCount);
 			if (messages.TryGetValue(key, out var found)) return found;
 			for (var t = type; t != null && t != typeof(Component) && found == null; t = t.BaseType)
 				found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
