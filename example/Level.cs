@@ -82,6 +82,7 @@ public static class Level
 		var outline = Asset("Outline", go.transform);
 		outline.AddComponent<SpriteRenderer>();
 		go.AddComponent<PlayerOutlineComponent>().outliner = outline.AddComponent<SpriteOutliner>();
+		go.AddComponent<PlayerOutlineColorComponent>().Value = new PlayerOutlineColor { alpha = 1 };
 		var sphere = Asset("BlockingSphere", go.transform);
 		go.AddComponent<BlockingSphereComponent>().sprite = sphere.AddComponent<SpriteRenderer>();
 
