@@ -63,6 +63,7 @@ public class AddLevelCruft : MonoBehaviour
 			var offset = i / ((float)maxPlayers) - 0.5f;
 			pos.x = offset * 7.0f;
 			t.position = pos;
+			go.GetComponent<Position2DComponent> ().Value = new Position2D { Value = (Vector2)pos };
 			player.ControllerId = i;
 			go.AddComponent<GameObjectEntity> ();
 		}

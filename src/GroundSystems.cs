@@ -91,7 +91,7 @@ public class GroundPlayerBarrier : BarrierSystem
 
 /// <summary>
 /// Measures the ground under each entity with a ray from its position along its gravity on
-/// groundLayer: distance, normal and groundHeight (the surface's height against gravity), or
+/// groundLayer, less the coming step's fall: distance, normal and groundHeight (the surface's height against gravity), or
 /// distance -1 when no ground is found.
 /// </summary>
 [UpdateAfter(typeof(PhyisicsSumulationSystem))]
@@ -103,6 +103,7 @@ public class GroundDistanceSystem : ComponentSystem
 		public ComponentDataArray<Position2D> Positions;
 		public ComponentDataArray<GravityDirection> Gravities;
 		public ComponentDataArray<GroundDistanceData> Distances;
+		public ComponentDataArray<Velocity> Velocities;
 	}
 
 	[Inject]
@@ -118,7 +119,10 @@ public class GroundDistanceSystem : ComponentSystem
 			var hit = Physics2D.Raycast(origin, down, Mathf.Infinity, d.groundLayer);
 			if (hit.collider != null)
 			{
-				d.distance = hit.distance;
+				// Measured where the coming step will carry the body, so a fall that meets the
+				// ground in that step still lands with its speed.
+				var fall = Mathf.Max(0f, Vector2.Dot(_data.Velocities[i].Value, down)) * Time.fixedDeltaTime;
+				d.distance = Mathf.Max(0f, hit.distance - fall);
 				d.normal = hit.normal;
 				d.groundHeight = Vector2.Dot(hit.point, -down);
 			}

@@ -124,8 +124,9 @@ public class InputBufferSystem : ComponentSystem
 			if (queue.Count < 1)
 			{
 				// With an empty queue the current input is its own previous state, so held times
-				// carry over and the first change still queues.
+				// carry over and the first change still queues; the last aim is kept.
 				previousInputState = current;
+				previousInputState.lastDirection = Buffers[i].lastAdded.lastDirection;
 			}
 
 			//Only buffer data if not already queueing the max number of inputs in the queue.

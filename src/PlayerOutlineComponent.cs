@@ -21,6 +21,12 @@ public class PlayerOutlineComponent : MonoBehaviour {
 		} else {
 			alpha = pocc.Value.alpha;
 		}
+	}
+
+	/// <summary>
+	/// Hands the colour on after the systems ran, so the alpha they set this frame is shown.
+	/// </summary>
+	void LateUpdate () {
 		outliner.color = new Color(color.r, color.g, color.b, alpha);
 		
 	}

@@ -98,6 +98,21 @@ public class InputTests : GameTest
 	}
 
 	[Fact]
+	public void NeutralStickKeepsTheLastAimOnceTheBufferIsEmpty()
+	{
+		Settings();
+		var f = Fighter(0);
+		Put(f, Local(-0.6f, 0.8f));
+		Frames(2);
+		Put(f, Local(0, 0));
+		Frames(2);
+		Assert.Empty(f.GetComponent<InputBuffer>().bufferContents);
+		var input = Data<PlayerInput>(f);
+		Assert.Equal(Vector2.zero, input.movement);
+		Assert.Equal(new Vector2(-0.6f, 0.8f), input.lastDirection);
+	}
+
+	[Fact]
 	public void UnchangedInputIsNotQueuedAgain()
 	{
 		Settings();
