@@ -16,6 +16,15 @@ public static class Level
 {
 	public const int GroundLayer = 8;
 	public const int EnemyLayer = 9;
+	public const int ShieldLayer = 10;
+
+	// The project's user layers, as its Tags and Layers settings name them.
+	static Level()
+	{
+		LayerMask.layerNames[GroundLayer] = "Ground";
+		LayerMask.layerNames[EnemyLayer] = "Enemy";
+		LayerMask.layerNames[ShieldLayer] = "Shield";
+	}
 
 	public static readonly string[] Clips = {
 		"GroundIdle", "Run", "Turn", "Land", "Blocking", "GroundExhausted", "HitStunned", "Throwing",
@@ -106,6 +115,17 @@ public static class Level
 		return go;
 	}
 
+	/// <summary>A pooled hit effect: its particle system turns it off when it stops, which frees it for the pool.</summary>
+	static GameObject Pooled(string name, System.Type visuals = null)
+	{
+		var go = Effect(name, visuals);
+		var main = go.AddComponent<ParticleSystem>().main;
+		main.duration = 0.5f;
+		main.loop = false;
+		main.stopAction = ParticleSystemStopAction.Disable;
+		return go;
+	}
+
 	/// <summary>The level's GameSettings with its prefabs, colours, layers, sounds and mixer.</summary>
 	public static GameObject SettingsPrefab(GameObject fighter = null)
 	{
@@ -127,11 +147,11 @@ public static class Level
 
 		s.PlayerPrefab = fighter ?? FighterPrefab();
 		s.BigLandingPrefab = Effect("BigLanding");
-		s.GroundHitPrefab = Effect("GroundHit");
-		s.PlayerHitPrefab = Effect("PlayerHit", typeof(ColorSprite));
-		s.PlayerBurningPrefab = Effect("PlayerBurning");
-		s.PlayerOtherHitPrefab = Effect("PlayerOtherHit");
-		s.PlayerDeathPrefab = Effect("PlayerDeath");
+		s.GroundHitPrefab = Pooled("GroundHit");
+		s.PlayerHitPrefab = Pooled("PlayerHit", typeof(ColorSprite));
+		s.PlayerBurningPrefab = Pooled("PlayerBurning");
+		s.PlayerOtherHitPrefab = Pooled("PlayerOtherHit");
+		s.PlayerDeathPrefab = Pooled("PlayerDeath");
 		s.FireballHitPrefab = Effect("FireballHit", typeof(FireballHitVisuals));
 		s.EyeGuyDeath = Effect("EyeGuyDeath");
 

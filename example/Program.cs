@@ -64,7 +64,7 @@ public static class Program
 			}
 
 			foreach (var effect in effects) {
-				int count = UnityEngine.Object.FindObjectsOfType<Component>().Count(c => effect.Key.IsInstanceOfType(c));
+				int count = UnityEngine.Object.FindObjectsOfType<Component>().Count(c => c.GetType() == effect.Key);
 				if (count > counted[effect.Key]) Console.WriteLine($"frame {frame,3}: {effect.Value}");
 				counted[effect.Key] = count;
 			}

@@ -278,14 +278,15 @@ public class CombatTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(12f, 1f, 1)]
-	[InlineData(5f, 0.3f, 0)]
-	public void AirborneStaggeredFighterBouncesOffAWall(float strength, float speedShare, int bigHits)
+	[InlineData(12f, 1f, 1, false)]
+	[InlineData(5f, 0.3f, 0, false)]
+	[InlineData(5f, 0.3f, 0, true)]
+	public void AirborneStaggeredFighterBouncesOffAWallTurningLightStaggersUnlessItIsAShield(float strength, float speedShare, int bigHits, bool shield)
 	{
 		Settings();
 		var f = Fighter(0, 3);
 		// Falling along a wall it touches.
-		var wall = new GameObject("Wall");
+		var wall = new GameObject("Wall") { layer = shield ? Level.ShieldLayer : 0 };
 		wall.transform.position = new Vector3(0.5f, 3, 0);
 		wall.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 4);
 		Put(f, new Staggered { TTL = 1, StaggerStrength = strength, staggerDir = Right });
@@ -294,6 +295,8 @@ public class CombatTests : GameTest
 		Assert.Equal((5 + 9.81f * 0.02f) * speedShare, Data<Velocity>(f).y, 2);
 		Assert.Equal(0.05f, Data<HitLocked>(f).TTL);
 		Assert.Equal(strength / 2, Data<Staggered>(f).StaggerStrength);
+		// a light stagger now flies the way it bounced (up), unless the wall is a shield
+		Assert.Equal(strength < 10 && !shield ? Vector2.up : Right, Data<Staggered>(f).staggerDir);
 		Assert.Equal(1 + bigHits, Played("bonk"));
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering and screen input (renderers, materials, particle systems, Camera, Screen, Input): they record what is set on them, nothing is drawn.
+// Stand-in for Unity's rendering and screen input (renderers, materials, particle systems, Camera, Screen, Input): they record what is set on them, nothing is drawn; a particle system plays, stops and applies its stop action on time.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -42,12 +42,18 @@ namespace UnityEngine
 
 	public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 
+	public enum ParticleSystemStopAction { None, Disable, Destroy }
+
 	public class ParticleSystem : Component
 	{
 		MinMaxGradient _startColor = new MinMaxGradient(Color.white);
 		MinMaxCurve _rateOverTime = 10f;
 		Vector3 _shapeScale = Vector3.one;
+		float _duration = 5f, stopsAt;
+		bool _loop = true;
+		ParticleSystemStopAction _stopAction;
 		public bool isPlaying { get; private set; }
+		public bool playOnAwake { get; set; } = true;
 
 		public MainModule main => new MainModule(this);
 		public EmissionModule emission => new EmissionModule(this);
@@ -56,9 +62,30 @@ namespace UnityEngine
 		// The obsolete shortcut onto main.startColor.
 		public Color startColor { get => _startColor.color; set => _startColor = new MinMaxGradient(value); }
 
-		public void Play(bool withChildren = true) { foreach (var ps in Systems(withChildren)) ps.isPlaying = true; }
+		public void Play(bool withChildren = true)
+		{
+			foreach (var ps in Systems(withChildren)) {
+				ps.isPlaying = true;
+				ps.stopsAt = Time.time + ps._duration;
+			}
+		}
 		public void Stop(bool withChildren = true) { foreach (var ps in Systems(withChildren)) ps.isPlaying = false; }
 		ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+
+		// Plays when its GameObject is activated; one that does not loop stops main.duration later and then
+		// applies main.stopAction.
+		void OnEnable()
+		{
+			if (playOnAwake) Play(false);
+		}
+
+		void Update()
+		{
+			if (!isPlaying || _loop || Time.time < stopsAt) return;
+			Stop(false);
+			if (_stopAction == ParticleSystemStopAction.Disable) gameObject.SetActive(false);
+			else if (_stopAction == ParticleSystemStopAction.Destroy) Destroy(gameObject);
+		}
 
 		// Modules are handles: writing through a copy changes the system it came from.
 		public struct MainModule
@@ -66,6 +93,9 @@ namespace UnityEngine
 			readonly ParticleSystem ps;
 			internal MainModule(ParticleSystem ps) { this.ps = ps; }
 			public MinMaxGradient startColor { get => ps._startColor; set => ps._startColor = value; }
+			public float duration { get => ps._duration; set => ps._duration = value; }
+			public bool loop { get => ps._loop; set => ps._loop = value; }
+			public ParticleSystemStopAction stopAction { get => ps._stopAction; set => ps._stopAction = value; }
 		}
 
 		public struct EmissionModule

@@ -312,8 +312,11 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask m) => m.mask;
 		public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
 
-		static readonly string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+		// The project's 32 layer names, as its Tags and Layers settings hold them: the built-in ones, and the
+		// user layers (8 and up) that the host names.
+		public static readonly string[] layerNames = new string[32];
+		static LayerMask() => new[] { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" }.CopyTo(layerNames, 0);
 
-		public static int NameToLayer(string layerName) => layerName == null ? -1 : Array.IndexOf(builtIn, layerName);
+		public static int NameToLayer(string layerName) => layerName == null ? -1 : Array.IndexOf(layerNames, layerName);
 	}
 }
