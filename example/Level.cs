@@ -127,7 +127,7 @@ public static class Level
 	}
 
 	/// <summary>The level's GameSettings with its prefabs, colours, layers, sounds and mixer.</summary>
-	public static GameObject SettingsPrefab(GameObject fighter = null)
+	public static GameObject SettingsPrefab()
 	{
 		var go = Asset("GameSettings");
 		var s = go.AddComponent<GameSettings>();
@@ -145,7 +145,7 @@ public static class Level
 		s.enemyMask = 1 << EnemyLayer;
 		s.playerMaxStock = 1;
 
-		s.PlayerPrefab = fighter ?? FighterPrefab();
+		s.PlayerPrefab = FighterPrefab();
 		s.BigLandingPrefab = Effect("BigLanding");
 		s.GroundHitPrefab = Pooled("GroundHit");
 		s.PlayerHitPrefab = Pooled("PlayerHit", typeof(ColorSprite));
@@ -213,7 +213,7 @@ public static class Level
 		Set(indicator, "win_g", wins.AddComponent<TextMeshProUGUI>());
 		Set(indicator, "t_name", name.transform);
 		Set(indicator, "t_wins", wins.transform);
-		Particles(go.transform, "Burst");
+		Particles(go.transform, "Burst").playOnAwake = false;
 		return go;
 	}
 
@@ -228,7 +228,7 @@ public static class Level
 	}
 
 	/// <summary>Builds the scene: camera, ground, colour namer, banner and the level object.</summary>
-	public static void Build(int maxPlayers, GameObject settings = null, int maxAI = 0)
+	public static void Build(int maxPlayers, GameObject settings = null)
 	{
 		var camera = new GameObject("Main Camera");
 		camera.transform.position = new Vector3(0, 0, -10);
@@ -237,6 +237,6 @@ public static class Level
 		Ground();
 		new GameObject("ColorNamer").AddComponent<ColorNamer>();
 		Object.Instantiate(WinnerIndicatorPrefab());
-		Object.Instantiate(LevelPrefab(maxPlayers, settings, maxAI));
+		Object.Instantiate(LevelPrefab(maxPlayers, settings));
 	}
 }

@@ -5,11 +5,8 @@ using UnityEngine;
 /// </summary>
 public class FireballHitVisuals : MonoBehaviour
 {
-	public Color color;
-
 	public void SetColor(Color c)
 	{
-		color = c;
 		foreach (var sprite in GetComponentsInChildren<SpriteRenderer>())
 		{
 			sprite.color = c;

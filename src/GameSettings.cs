@@ -72,10 +72,6 @@ public class GameSettings : MonoBehaviour
 
 	void Play(AudioClip clip, float pitch)
 	{
-		if (audioSource == null)
-		{
-			return;
-		}
 		audioSource.pitch = pitch;
 		audioSource.PlayOneShot(clip);
 	}
@@ -118,10 +114,7 @@ public class GameSettings : MonoBehaviour
 	{
 		bool paused = Time.timeScale > 0f;
 		Time.timeScale = paused ? 0f : 1f;
-		if (pauseMenu != null)
-		{
-			pauseMenu.SetIsActive(paused);
-		}
+		pauseMenu.SetIsActive(paused);
 	}
 
 	public void LoadLevel(int index)

@@ -21,9 +21,6 @@ public class LocalPlayerDataComponent : MonoBehaviour
 
 	void Awake()
 	{
-		if (CRBootstrap.Settings != null)
-		{
-			remainingLives = CRBootstrap.Settings.playerMaxStock;
-		}
+		remainingLives = CRBootstrap.Settings.playerMaxStock;
 	}
 }

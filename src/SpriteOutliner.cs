@@ -8,15 +8,13 @@ public class SpriteOutliner : MonoBehaviour
 	public Color color;
 	SpriteRenderer sr;
 
+	void Start()
+	{
+		sr = GetComponent<SpriteRenderer>();
+	}
+
 	void LateUpdate()
 	{
-		if (sr == null)
-		{
-			sr = GetComponent<SpriteRenderer>();
-		}
-		if (sr != null)
-		{
-			sr.color = color;
-		}
+		sr.color = color;
 	}
 }

@@ -253,7 +253,6 @@ public class EnemiesAndMenuTests : GameTest
 		Engine.RegisterScene(2, () => { loads.Add(2); Settings(); });
 		Settings();
 		var menu = new GameObject("Menu").AddComponent<PauseMenuProxy>();
-		Object.DontDestroyOnLoad(menu);
 		Frames(1);
 		menu.ChangeLevel(1.7f);
 		Time.timeScale = 0;

@@ -88,7 +88,7 @@ public class PlayersTests : GameTest
 		Assert.True(f.GetComponent<BlockingSphereComponent>().sprite.color == Color.red);
 		Assert.True(f.GetComponent<PlayerOutlineComponent>().color == Blue);
 		Assert.True(f.GetComponent<ChargeParticleComponent>().ps.main.startColor.color == new Color(1, 0.7f, 0.7f));
-		Assert.True(f.GetComponent<BlastChargeParticleComponent>().ps.main.startColor.gradient.Evaluate(0) == Color.red);
+		Assert.True(f.GetComponent<BlastChargeParticleComponent>().ps.main.startColor.gradient.colorKeys[0].color == Color.red);
 		Assert.True(Has<PlayerColored>(f));
 		Put(f, new PlayerColor { Value = Lime });
 		Frames(1);

@@ -365,7 +365,6 @@ namespace Unity.Entities
 		readonly Entity[] entities;
 		internal EntityArray(Entity[] entities) { this.entities = entities; }
 		public Entity this[int index] => entities[index];
-		public int Length => entities.Length;
 	}
 
 	/// <summary>Reads and writes the entity's data at once.</summary>
@@ -379,7 +378,6 @@ namespace Unity.Entities
 			get => em.GetComponentData<T>(entities[index]);
 			set => em.SetComponentData(entities[index], value);
 		}
-		public int Length => entities.Length;
 	}
 
 	public struct ComponentArray<T> where T : Component
@@ -388,7 +386,6 @@ namespace Unity.Entities
 		readonly Entity[] entities;
 		internal ComponentArray(EntityManager em, Entity[] entities) { this.em = em; this.entities = entities; }
 		public T this[int index] => em.GetComponentObject<T>(entities[index]);
-		public int Length => entities.Length;
 	}
 
 	public struct GameObjectArray
@@ -397,7 +394,6 @@ namespace Unity.Entities
 		readonly Entity[] entities;
 		internal GameObjectArray(EntityManager em, Entity[] entities) { this.em = em; this.entities = entities; }
 		public GameObject this[int index] => em.GetComponentObject<Transform>(entities[index]).gameObject;
-		public int Length => entities.Length;
 	}
 
 	/// <summary>In a filter: entities with this component are left out.</summary>

@@ -84,7 +84,7 @@ namespace UnityEngine
 			}
 			if (sceneToLoad is int index) {
 				sceneToLoad = null;
-				foreach (var go in sceneObjects.ToArray()) if (go.transform.parent == null && !go.dontDestroy) DestroyNow(go);
+				foreach (var go in sceneObjects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
 				activeScene = index;
 				Time.timeSinceLevelLoad = 0f;
 				if (scenes.TryGetValue(index, out var build)) build();
@@ -204,7 +204,7 @@ namespace UnityEngine
 		/// Deep-copies the GameObject (or the component's GameObject) with its children and components; references
 		/// that point inside the copied tree are re-pointed to the copy. The copy is in the scene and, if active, awake.
 		/// </summary>
-		internal static Object Clone(Object original, Transform parent, Action<GameObject> place)
+		internal static Object Clone(Object original, Action<GameObject> place)
 		{
 			var source = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<Object, Object>();
@@ -212,7 +212,6 @@ namespace UnityEngine
 			copy.name = source.name + "(Clone)";
 			foreach (var pair in map.ToList())
 				if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
-			if (parent != null) copy.transform.SetParent(parent, false);
 			place?.Invoke(copy);
 			Activate(copy);
 			return original is GameObject ? copy : map[original];
@@ -275,29 +274,24 @@ namespace UnityEngine
 		public static float unscaledDeltaTime => fixedDeltaTime;
 		public static float time { get; private set; }
 		public static float timeSinceLevelLoad { get; internal set; }
-		public static int frameCount { get; private set; }
 
 		internal static void Reset()
 		{
 			fixedDeltaTime = 0.02f;
 			timeScale = 1f;
 			time = timeSinceLevelLoad = 0f;
-			frameCount = 0;
 		}
 
 		internal static void Advance()
 		{
 			time += deltaTime;
 			timeSinceLevelLoad += deltaTime;
-			frameCount++;
 		}
 	}
 
 	public static class Debug
 	{
 		public static void Log(object message) => Console.WriteLine(message);
-		public static void LogWarning(object message) => Console.WriteLine(message);
-		public static void LogError(object message) => Console.Error.WriteLine(message);
 		// Nothing is drawn here.
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
@@ -352,7 +346,7 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		/// <summary>At the end of this frame the scene's objects (not DontDestroyOnLoad ones) go and the host's build for the index runs.</summary>
+		/// <summary>At the end of this frame the scene's objects go and the host's build for the index runs.</summary>
 		public static void LoadScene(int sceneBuildIndex) => Engine.LoadScene(sceneBuildIndex);
 		public static Scene GetActiveScene() => new Scene { buildIndex = Engine.activeScene };
 	}

@@ -55,10 +55,7 @@ namespace UnityEngine
 	public class BoxCollider2D : Collider2D { }
 
 	// The capsule is treated as its bounding box.
-	public class CapsuleCollider2D : Collider2D
-	{
-		public CapsuleCollider2D() { size = new Vector2(0.5f, 1f); }
-	}
+	public class CapsuleCollider2D : Collider2D { }
 
 	public struct ContactPoint2D
 	{

@@ -1,6 +1,5 @@
 // Stand-in for Unity's value types and helpers (Color, ColorUtility, Mathf, Random, AnimationCurve, Gradient, LayerMask).
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
@@ -82,39 +81,14 @@ namespace UnityEngine
 
 	public static class ColorUtility
 	{
-		static readonly Dictionary<string, uint> named = new Dictionary<string, uint>
-		{
-			["red"] = 0xFF0000, ["cyan"] = 0x00FFFF, ["blue"] = 0x0000FF, ["darkblue"] = 0x0000A0,
-			["lightblue"] = 0xADD8E6, ["purple"] = 0x800080, ["yellow"] = 0xFFFF00, ["lime"] = 0x00FF00,
-			["fuchsia"] = 0xFF00FF, ["white"] = 0xFFFFFF, ["silver"] = 0xC0C0C0, ["grey"] = 0x808080,
-			["black"] = 0x000000, ["orange"] = 0xFFA500, ["brown"] = 0xA52A2A, ["maroon"] = 0x800000,
-			["green"] = 0x008000, ["olive"] = 0x808000, ["navy"] = 0x000080, ["teal"] = 0x008080,
-			["aqua"] = 0x00FFFF, ["magenta"] = 0xFF00FF,
-		};
-
-		// As Unity: "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA", or a colour name without '#'.
+		// "#RRGGBB" or "#RRGGBBAA", as Unity reads them.
 		public static bool TryParseHtmlString(string htmlString, out Color color)
 		{
 			color = new Color(0f, 0f, 0f, 1f);
-			if (string.IsNullOrEmpty(htmlString)) return false;
-			uint rgba;
-			if (htmlString[0] != '#')
-			{
-				if (!named.TryGetValue(htmlString.ToLowerInvariant(), out uint rgb)) return false;
-				rgba = rgb << 8 | 0xFF;
-			}
-			else
-			{
-				string hex = htmlString.Substring(1);
-				if (hex.Length == 3 || hex.Length == 4)
-				{
-					var sb = new System.Text.StringBuilder();
-					foreach (char ch in hex) sb.Append(ch).Append(ch);
-					hex = sb.ToString();
-				}
-				if (hex.Length == 6) hex += "FF";
-				if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out rgba)) return false;
-			}
+			if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#') return false;
+			string hex = htmlString.Substring(1);
+			if (hex.Length == 6) hex += "FF";
+			if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uint rgba)) return false;
 			color = new Color((rgba >> 24) / 255f, (rgba >> 16 & 0xFF) / 255f, (rgba >> 8 & 0xFF) / 255f, (rgba & 0xFF) / 255f);
 			return true;
 		}
@@ -279,35 +253,11 @@ namespace UnityEngine
 			this.colorKeys = colorKeys;
 			this.alphaKeys = alphaKeys;
 		}
-
-		public Color Evaluate(float time)
-		{
-			Color c = Sample(colors.Length, i => colors[i].time, i => colors[i].color, time);
-			c.a = Sample(alphas.Length, i => alphas[i].time, i => new Color(0f, 0f, 0f, alphas[i].alpha), time).a;
-			return c;
-		}
-
-		// Blend: straight line between the keys around t. Fixed: the first key at or after t.
-		Color Sample(int n, Func<int, float> timeOf, Func<int, Color> valueOf, float t)
-		{
-			if (n == 0) return Color.white;
-			if (t <= timeOf(0)) return valueOf(0);
-			for (int i = 1; i < n; i++)
-			{
-				if (t > timeOf(i)) continue;
-				if (mode == GradientMode.Fixed) return valueOf(i);
-				float span = timeOf(i) - timeOf(i - 1);
-				return span > 0f ? Color.Lerp(valueOf(i - 1), valueOf(i), (t - timeOf(i - 1)) / span) : valueOf(i);
-			}
-			return valueOf(n - 1);
-		}
 	}
 
 	public struct LayerMask
 	{
 		int mask;
-
-		public int value { get => mask; set => mask = value; }
 
 		public static implicit operator int(LayerMask m) => m.mask;
 		public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
