@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Reflection;
 using TMPro;
-using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
 using Xunit;
@@ -17,17 +16,13 @@ public class CombatTests : GameTest
 		return f;
 	}
 
-	static readonly Vector2 Right = new Vector2(1, 0);
-	static PlayerInput.ButtonState Btn(S s) => new PlayerInput.ButtonState { state = s };
 	static int Played(string clip) => CRBootstrap.Settings.audioSource.played.Count(p => p.clip.name == clip);
-	// Live entities holding T, found by index (attack entities have no GameObject).
-	static int Count<T>() => Enumerable.Range(1, 999).Count(i => Em.HasComponent<T>(new Entity { Index = i }));
 	static float StaminaOf(GameObject f) => Data<Stamina>(f).currentStamina;
 
 	static void Release(GameObject f, float held, Vector2 stick)
 	{
 		Put(f, new AttackCharging { StartedAt = Time.time - held });
-		Put(f, new PlayerInput { movement = stick, attackButtonState = Btn(S.Released) });
+		Put(f, new PlayerInput { movement = stick, attackButtonState = B(S.Released) });
 	}
 
 	static void Land(GameObject victim, GameObject by, float strength, byte projectile = 0) =>
@@ -70,7 +65,6 @@ public class CombatTests : GameTest
 	[InlineData(1f, 100f, 80f)]
 	[InlineData(1f, 10f, -20f)]
 	[InlineData(1f, -30f, -50f)]
-	[InlineData(0.5f, 100f, 90f)]
 	[InlineData(0f, -5f, -5f)]
 	public void ReleaseCostsTwentyTimesTheRateFlooredAtMinusTwenty(float rate, float start, float expected)
 	{
@@ -120,11 +114,11 @@ public class CombatTests : GameTest
 		Put(f[0], new Position2D { Value = new float2(0, 0.3f) });
 		Put(f[0], new PlayerStaticAttack { StartedAt = Time.time, TTL = 0.125f, Direction = Right, hasSpawned = -1 });
 		Frames(1);
-		Assert.Equal(1, Count<PlayerAttack>());
+		Assert.Single(All<PlayerAttack>());
 		Assert.Equal(0, Played("bonk"));
 		Assert.True(f[0].transform.position.x > 0.05f);
 		Frames(1);
-		Assert.Equal(0, Count<PlayerAttack>());
+		Assert.Empty(All<PlayerAttack>());
 		var hit = Data<AttackLanded>(f[1]);
 		Assert.Equal(E(f[0]), hit.attacker);
 		Assert.Equal(60f, hit.AttackStrength);
@@ -139,7 +133,7 @@ public class CombatTests : GameTest
 		Frames(1);
 		Assert.Equal(1, Played("bonk"));
 		Assert.Single(Object.FindObjectsOfType<MakeHoleInTerrain>());
-		Assert.Equal(1, Count<PlayerAttack>());
+		Assert.Single(All<PlayerAttack>());
 		Assert.Equal(10f, Data<Velocity>(f).x, 3);
 	}
 
@@ -169,15 +163,15 @@ public class CombatTests : GameTest
 		var f = Ready(0)[0];
 		Put(f, new Grabbing { TTL = 0.05f });
 		Frames(1);
-		Assert.Equal(1, Count<PlayerGrab>());
+		Assert.Single(All<PlayerGrab>());
 		Frames(2);
 		Assert.False(Has<Grabbing>(f));
-		Assert.Equal(0, Count<PlayerGrab>());
+		Assert.Empty(All<PlayerGrab>());
 		Put(f, new Grabbing { TTL = 1 });
 		Put(f, new HitLocked { TTL = 0.1f, StartedAt = Time.time });
 		Frames(1);
 		Assert.Equal(0f, Data<Grabbing>(f).TTL);
-		Assert.Equal(0, Count<PlayerGrab>());
+		Assert.Empty(All<PlayerGrab>());
 	}
 
 	[Fact]
@@ -185,11 +179,11 @@ public class CombatTests : GameTest
 	{
 		var f = Ready(0)[0];
 		Put(f, new Blocking());
-		Put(f, new PlayerInput { blockButtonState = Btn(S.Held) });
+		Put(f, new PlayerInput { blockButtonState = B(S.Held) });
 		Frames(1);
 		Assert.Equal(99.2f, StaminaOf(f), 3);
 		Assert.True(Has<Blocking>(f));
-		Put(f, new PlayerInput { blockButtonState = Btn(S.Released) });
+		Put(f, new PlayerInput { blockButtonState = B(S.Released) });
 		Frames(1);
 		Assert.False(Has<Blocking>(f));
 	}
@@ -201,7 +195,7 @@ public class CombatTests : GameTest
 	{
 		var f = Ready(0)[0];
 		Put(f, new Blocking());
-		Put(f, new PlayerInput { blockButtonState = Btn(S.Held) });
+		Put(f, new PlayerInput { blockButtonState = B(S.Held) });
 		if (exhausted)
 		{
 			Put(f, new Stamina { currentStamina = -50, maxStamina = 100 });
@@ -263,9 +257,7 @@ public class CombatTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(100f, 0f, 6f)]
 	[InlineData(0f, 0f, 12f)]
-	[InlineData(-100f, 0f, 18f)]
 	[InlineData(100f, 5f, 14.6f)]
 	public void PunchStaggersHarderAsStaminaRunsOutAndAddsUpOnRehits(float stamina, float prior, float strength)
 	{

@@ -1,3 +1,4 @@
+using System.Linq;
 using Unity.Entities;
 using UnityEngine;
 using Xunit;
@@ -34,4 +35,9 @@ public abstract class GameTest
 	protected static T Data<T>(GameObject go) where T : struct, IComponentData => Em.GetComponentData<T>(E(go));
 	protected static void Put<T>(GameObject go, T value) where T : struct, IComponentData => Em.AddComponentData(E(go), value);
 	protected static bool Has<T>(GameObject go) => Em.HasComponent<T>(E(go));
+
+	protected static readonly Vector2 Right = new Vector2(1, 0);
+	protected static PlayerInput.ButtonState B(PlayerInput.ButtonState.State s, float held = 0) => new PlayerInput.ButtonState { state = s, heldTime = held };
+	/// <summary>Live entities holding T, found by index (attack entities have no GameObject).</summary>
+	protected static Entity[] All<T>() => Enumerable.Range(1, 2000).Select(i => new Entity { Index = i, Version = 1 }).Where(e => Em.HasComponent<T>(e)).ToArray();
 }

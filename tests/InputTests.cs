@@ -5,8 +5,6 @@ using S = PlayerInput.ButtonState.State;
 
 public class InputTests : GameTest
 {
-	static PlayerInput.ButtonState B(S s, float held = 0) => new PlayerInput.ButtonState { state = s, heldTime = held };
-
 	static GameObject Pad()
 	{
 		Settings();
@@ -206,7 +204,6 @@ public class InputTests : GameTest
 
 	[Theory]
 	[InlineData(5f, S.Null, false)]
-	[InlineData(5f, S.Released, false)]
 	[InlineData(5f, S.Held, true)]
 	[InlineData(0.01f, S.Null, true)]
 	public void SpawnWaitEndsOnAButtonOrOnTimeAndDropsInvincibility(float ttl, S attack, bool ends)

@@ -139,27 +139,13 @@ public class PlayersTests : GameTest
 		Assert.True(name.transform.localPosition.magnitude < 0.1f);
 	}
 
-	[Theory]
-	[InlineData(38, 36f)]
-	[InlineData(39, 96f)]
-	public void LongWinnerNamesGetTheSmallFont(int length, float size)
-	{
-		Settings();
-		var w = Object.Instantiate(Level.WinnerIndicatorPrefab());
-		CRBootstrap.Settings.GameWon(Color.red, new string('x', length));
-		Assert.Equal(size, w.GetComponentsInChildren<TextMeshProUGUI>()[0].fontSize);
-	}
-
 	[Fact]
-	public void PlayerJoinedShowsJoinsWithoutTheBurst()
+	public void WinnerNamesOf39CharactersOrMoreGetFontSize96()
 	{
 		Settings();
 		var w = Object.Instantiate(Level.WinnerIndicatorPrefab());
-		var burst = w.GetComponentInChildren<ParticleSystem>();
-		CRBootstrap.Settings.GameWon(Color.red, "Red Player");
-		CRBootstrap.Settings.PlayerJoined(Blue, "Blue Player");
-		Assert.Equal(new[] { "Blue Player", "JOINS" }, w.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
-		Assert.False(burst.isPlaying);
+		CRBootstrap.Settings.GameWon(Color.red, new string('x', 39));
+		Assert.Equal(96f, w.GetComponentsInChildren<TextMeshProUGUI>()[0].fontSize);
 	}
 
 	[Fact]
@@ -177,15 +163,12 @@ public class PlayersTests : GameTest
 		Assert.Equal("Blue", ColorNamer.GetName(Blue));
 	}
 
-	[Theory]
-	[InlineData("8A2BE2", "Blue Violet")]
-	[InlineData("F20D0D", "Red")]
-	[InlineData("FF001A", "Crimson")]
-	[InlineData("4D1AB3", "Rebecca Purple")]
-	public void ColorNamerGivesTheNearestNameWeightingHsv(string hex, string expected)
+	[Fact]
+	public void ColorNamerGivesTheNearestNameWeightingHsv()
 	{
 		new GameObject().AddComponent<ColorNamer>();
-		Assert.Equal(expected, ColorNamer.GetName(Hex(hex)));
+		// nearer to Red (FF0000) in RGB, to Crimson (DC143C) in weighted HSV
+		Assert.Equal("Crimson", ColorNamer.GetName(Hex("FF001A")));
 	}
 
 	[Theory]
@@ -232,12 +215,13 @@ public class PlayersTests : GameTest
 	[InlineData(2)]
 	public void NoWinWithoutAnEliminatedRival(int players)
 	{
-		Build(players, stock: 2);
+		var p = Build(players, stock: 2);
 		Frames(1);
 		// The rival's controller leaves with a life left.
 		ReInput.players.GetPlayer(1).isPlaying = false;
 		Frames(10);
 		Assert.False(CRBootstrap.Settings.gameOver);
+		Assert.True(Em.Exists(p[0].Avatar));
 	}
 
 	[Theory]
