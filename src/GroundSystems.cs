@@ -91,8 +91,8 @@ public class GroundPlayerBarrier : BarrierSystem
 
 /// <summary>
 /// Measures the ground under each entity with a ray from its position along its gravity on
-/// groundLayer, less the coming step's fall: distance, normal and groundHeight (the surface's height against gravity), or
-/// distance -1 when no ground is found.
+/// groundLayer, less the coming step's fall: distance, normal and groundHeight (the surface's
+/// height against gravity), or distance -1 when no ground is found.
 /// </summary>
 [UpdateAfter(typeof(PhyisicsSumulationSystem))]
 public class GroundDistanceSystem : ComponentSystem
