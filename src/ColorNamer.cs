@@ -14,7 +14,7 @@ public class ColorNamer : MonoBehaviour
 
     /// <summary>
     /// Each line of the "names" resource is read as hex and a name separated by "__". A line with
-    /// no "__", such as a trailing blank line, makes splat[1] throw.
+    /// no "__", such as a trailing blank line, is skipped.
     /// </summary>
     public void LoadNames()
     {
@@ -27,6 +27,7 @@ public class ColorNamer : MonoBehaviour
         foreach(var toParse in nameData)
         {
             var splat = toParse.Split(new string[]{ "__" }, System.StringSplitOptions.None);
+            if (splat.Length < 2) continue;
             Color trunc;
             // If parsing fails, trunc keeps its default value and the line is still added.
             ColorUtility.TryParseHtmlString("#"+splat[0], out trunc);
@@ -65,8 +66,8 @@ public class ColorNamer : MonoBehaviour
         int b = Mathf.RoundToInt(color.b * 255f);
         float h, s, v;
         Color.RGBToHSV(color, out h, out s, out v);
-        // Hue, saturation and value are each scaled to 0 to 255, so hue wraps sharply: h 0.99 and
-        // h 0.01 come out about 250 apart.
+        // Hue, saturation and value are each scaled to 0 to 255. Hue goes round, so h 0.99 and
+        // h 0.01 come out about 5 apart.
         int hh = Mathf.RoundToInt(h * 255);
         int ss = Mathf.RoundToInt(s * 255);
         int vv = Mathf.RoundToInt(v * 255);
@@ -94,7 +95,8 @@ public class ColorNamer : MonoBehaviour
             float bd = b - m_list[i].rgb.z;
             di = Mathf.Pow(rd, 2) + Mathf.Pow(gd, 2) + Mathf.Pow(bd, 2);
             
-            float hd = hh - m_list[i].hsl.x;
+            float hd = Mathf.Abs(hh - m_list[i].hsl.x);
+            hd = Mathf.Min(hd, 255 - hd);
             float sd = ss - m_list[i].hsl.y;
             float vd = vv-m_list[i].hsl.z;
             dii = Mathf.Pow(hd, 2) + Mathf.Pow(sd, 2) + Mathf.Pow(vd, 2);

@@ -35,7 +35,7 @@ public class ComboCounterComponent : MonoBehaviour
     {
         tmTransform = textMesh.transform;
         // The text is detached from its parent so it stays where it is placed, not where the
-        // player moves. Cleanup has to destroy it on its own.
+        // player moves. Cleanup, run from OnDestroy, has to destroy it on its own.
         tmTransform.SetParent(null);
         blammoT = tmTransform.GetChild(0);
         blammoP = tmTransform.GetComponentInChildren<ParticleSystem>();
@@ -44,6 +44,11 @@ public class ComboCounterComponent : MonoBehaviour
     private void Cleanup()
     {
         Destroy(tmTransform.gameObject);
+    }
+
+    private void OnDestroy()
+    {
+        Cleanup();
     }
 
     private void Update()

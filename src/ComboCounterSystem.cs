@@ -17,7 +17,7 @@ public class ComboCounterSystem : ComponentSystem
         public readonly int Length;
         public EntityArray Entities;
         public ComponentDataArray<Stamina> Stamina;
-        public SubtractiveComponent<ComboCounterComponent> _missing;
+        public SubtractiveComponent<ComboCounter> _missing;
     }
 
     private struct DecayFilter
@@ -43,8 +43,6 @@ public class ComboCounterSystem : ComponentSystem
         for (int i = 0; i < _missing.Length; i++)
         {
             var commands = PostUpdateCommands;
-            // A ComboCounter is added, but the filter checks for ComboCounterComponent, so this
-            // add repeats for every entity that lacks the component.
             commands.AddComponent(_missing.Entities[i], new ComboCounter { Value = 0, DecayTimer = decayTime});
         }
         

@@ -14,6 +14,7 @@ public class ExhaustedCleanupSystem : ComponentSystem
         public ComponentDataArray<Exhausted> Exhausteds;
         public ComponentDataArray<Stamina> Staminas;
         public ComponentArray<ContactGatherer> Contacts;
+        public SubtractiveComponent<Grounded> _grounded;
     }
 
     private struct Filter
@@ -42,7 +43,7 @@ public class ExhaustedCleanupSystem : ComponentSystem
             }
             _data.Staminas[i] = stam;
         }
-        // A grounded entity that also has contacts recovers twice in one frame.
+        // Grounded entities recovered above, so only airborne ones recover by touching.
         for (int i = 0; i < _contacting.Length; i++)
         {
             if (_contacting.Contacts[i].frameContactCount < 1)

@@ -203,9 +203,8 @@ public class GroundedAnimatorSystem : ComponentSystem
       }
       else
       {
-        // With no input, Sign of 0 is 1, so this branch only runs while sliding left; a slide left
-        // faster than 0.1 plays Land, while sliding right falls through to GroundIdle.
-        if (Mathf.Sign(_data.PlayerInputs[i].movement.x) != Mathf.Sign(_data.Velocities[i].x))
+        // With no input, math.sign of 0 is 0, so any slide faster than 0.1 either way plays Land.
+        if (math.sign(_data.PlayerInputs[i].movement.x) != math.sign(_data.Velocities[i].x))
         {
           if (Mathf.Abs(_data.Velocities[i].x) > 0.1f)
           {

@@ -57,7 +57,7 @@ public class InputBufferSystem : ComponentSystem
 		// lastFrame and thisFrame are frame numbers at 60 per second; neither is used below.
 		var lastFrame = (int)math.floor(
 			(currentTime - (Time.fixedDeltaTime * CRBootstrap.Settings.InputBufferAmount)) * 60);
-		var thisFrame = math.asint(currentTime * 60);
+		var thisFrame = (int)math.floor(currentTime * 60);
 
 		PlayerInput[] localSpecificInputs = new PlayerInput[_toBuffer.Length];
 		PlayerInput[] aiSpecificInputs = new PlayerInput[_aiPlayers.Length];
@@ -121,14 +121,6 @@ public class InputBufferSystem : ComponentSystem
 			Queue<PlayerInput> queue = Buffers[i].bufferContents;
 			PlayerInput current = CurrentInputs[i];
 
-			if (queue.Count < 1)
-			{
-				// With an empty queue the current input is its own previous state, so held times
-				// carry over and the first change still queues; the last aim is kept.
-				previousInputState = current;
-				previousInputState.lastDirection = Buffers[i].lastAdded.lastDirection;
-			}
-
 			//Only buffer data if not already queueing the max number of inputs in the queue.
 			if (queue.Count < CRBootstrap.Settings.InputBufferAmount)
 			{
@@ -144,7 +136,7 @@ public class InputBufferSystem : ComponentSystem
 				}
 
 				//set frame data per buffer
-				current.frame = math.asint(Time.time * 60);
+				current.frame = (int)math.floor(Time.time * 60);
 
 				//update buttonstates
 				current.attackButtonState = resolveState(previousInputState.attackButtonState, current.attackButtonState);

@@ -176,6 +176,7 @@ public class LandedAttackSystem : ComponentSystem
         var affected = new List<Entity>();
         var groundSpawns = new List<AttackLanded>();
         var blockSpawns = new List<AttackLanded>();
+        var thrown = new List<Entity>();
 
         //Clean hits
         for(int i = 0; i < _toRemove.Length; i++)
@@ -254,6 +255,7 @@ public class LandedAttackSystem : ComponentSystem
                 CRBootstrap.Settings.PlayHitSound(30f);
                 CRBootstrap.Settings.PlayLaunchSound(30f);
                 affected.Add(_alsoToRemove.Entities[i]);
+                thrown.Add(_alsoToRemove.Entities[i]);
 
 
                 // Throws use a fixed hit-pause of 0.3 s no matter what the attack strength is.
@@ -452,6 +454,8 @@ public class LandedAttackSystem : ComponentSystem
 
         for (int i = 0; i < _thrown.Length; i++)
         {
+            if (!thrown.Contains(_thrown.Entities[i]))
+                continue;
             var landed = _thrown.LandedAttacks[i];
             var stamina = _thrown.Staminas[i];
 

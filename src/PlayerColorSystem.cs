@@ -23,10 +23,10 @@ public struct YUV {
 
 public static class ColorExtensions {
 	public static YUV RGBToYUV(this Color rgb) {
-		// U and V carry a +128 offset, e.g. white gives Y=1 and U=V=128.
+		// The coefficients are the inverse of YUVToRGB's, e.g. white gives Y=1 and U=V=0.
 		float Y = (rgb.r * 0.299f + rgb.g * 0.587f + rgb.b * 0.114f) + 0;
-		float U = (rgb.r * (-0.168736f) + rgb.g * (-0.331264f) + rgb.b * 0.5f) + 128;
-		float V = (rgb.r * 0.5f + rgb.g * (-0.418688f) + rgb.b * (-0.081312f)) + 128;
+		float U = (rgb.r * (-0.14713f) + rgb.g * (-0.28886f) + rgb.b * 0.436f) + 0;
+		float V = (rgb.r * 0.615f + rgb.g * (-0.51499f) + rgb.b * (-0.10001f)) + 0;
 		return new YUV(Y, U, V);
 	}
 

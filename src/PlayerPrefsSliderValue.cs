@@ -17,7 +17,7 @@ public class PlayerPrefsSliderValue : MonoBehaviour {
 		}
 		if(!changeOnStart) {
 			var temp = slider.onValueChanged;
-			slider.onValueChanged.RemoveAllListeners();
+			slider.onValueChanged = new Slider.SliderEvent();
 			slider.value = val;
 			slider.onValueChanged = temp;
 		} else {

@@ -9,5 +9,5 @@ using Unity.Mathematics;
 [Serializable]
 public struct Position2D : IComponentData
 {
-	public float2 Value { get; set; }
+	public float2 Value;
 }

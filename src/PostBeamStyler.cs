@@ -13,7 +13,7 @@ public class PostBeamStyler : MonoBehaviour {
 	}
 
 	public void Style(float length) {
-		// With white, the particle gradient runs from white to white.
+		// With white, both particle start colours are white.
 		Style(length, Color.white);
 	}
 
@@ -24,7 +24,7 @@ public class PostBeamStyler : MonoBehaviour {
 		shapeModule.scale = new Vector3(length, 1.0f, 1.0f);
 		var mainModule = localPS.main;
 		ParticleSystem.MinMaxGradient grad = new ParticleSystem.MinMaxGradient(c, Color.white);
-		grad.mode = ParticleSystemGradientMode.Gradient;
+		grad.mode = ParticleSystemGradientMode.TwoColors;
 		positions = new Vector3[4];
 		// Only the first two points are set, and positionCount stays 2 from OnEnable. The core
 		// spans -length/2 to +length/2, e.g. length 6 runs from -3 to 3.

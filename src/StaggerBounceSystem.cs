@@ -157,7 +157,7 @@ public class StaggerBounceSystem : ComponentSystem
                              0.6f);
                 spawn.normal = vel;
                 
-                if (vel.y < -3 && recov)
+                if (_groundedBouncers.Velocities[i].y < -3 && recov)
                 {
                     smallSpawnBounces.Add(spawn);
                 }

@@ -148,7 +148,7 @@ public class StupidAISystem : ComponentSystem
             else if (_localPlayers.Length > 1)
             {
                 // With more than one local player this loop ends once it draws a player other than
-                // itself. It runs until then, and no aim or movement is set this frame.
+                // itself. It runs until then, and the AI aims at that player's position this frame.
                 while (!manager.Exists(brain.target))
                 {
                     var newTarget = _localPlayers.Entities[Random.Range(0, _localPlayers.Length)];
@@ -158,6 +158,7 @@ public class StupidAISystem : ComponentSystem
                         break;
                     }
                 }
+                target = (Vector2) manager.GetComponentData<Position2D>(brain.target).Value;
             }
             else
             {

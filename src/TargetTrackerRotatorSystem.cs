@@ -42,6 +42,7 @@ public class TargetTrackerRotatorSystem : ComponentSystem {
             const float maxrange = 30f;
 
             if ( dist <= maxrange ) {
+                tracked = true;
                 // The direction points from the player to the eye, so LookRotation turns the eye's
                 // back toward the player. The 0.5 random jitter makes the aim wobble a little
                 // every frame.
@@ -102,11 +103,10 @@ public class TargetTrackerRotatorSystem : ComponentSystem {
                     continue;
                 }
 
-                regisiteredEnemies.Add(_enemies.Entities[j]);
-
                 var staggeree = _enemies.Positions[j];
                 var diff = (Vector2)staggeree.Value - pos;
                 if ( diff.magnitude < 1.5f ) {
+                    regisiteredEnemies.Add(_enemies.Entities[j]);
                     // The hit is added through PostUpdateCommands so the component lands after
                     // this update; adding it now would change the filters mid-loop. Because
                     // EnemyFilter excludes AttackLanded, a hit enemy drops out of tracking until

@@ -161,6 +161,7 @@ public class TrumpetAISystem : ComponentSystem {
 			if (curTrumpet.changeTimer < 0.0f) {
 				if (curTrumpet.state == AimAtPlayer.TrumpetState.Stunned) {
 					curTrumpet.state = AimAtPlayer.TrumpetState.Idle;
+					curTrumpet.changeTimer = 0.5f + Random.Range (0.0f, 0.2f);
 				} else if (curTrumpet.state == AimAtPlayer.TrumpetState.Idle) {
 					curTrumpet.changeTimer = 0.5f + Random.Range (0.0f, 0.2f);
 					// Idle only moves to Aiming when a player is within 10 units; otherwise it

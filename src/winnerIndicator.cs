@@ -116,6 +116,12 @@ public class WinnerIndicator : MonoBehaviour
 		}
 	}
 
+	void OnDisable()
+	{
+		t_name.localPosition = endp_name;
+		t_wins.localPosition = endp_wins;
+	}
+
 	void Update()
 	{
 		if(!playing){return;}

@@ -158,6 +158,16 @@ public class CombatTests : GameTest
 	}
 
 	[Fact]
+	public void ThrowFromAFighterNoLongerGrabbingIsRejected()
+	{
+		var f = Ready(0, 0.6f);
+		Put(f[1], new ThrowLanded { attacker = E(f[0]), AttackStrength = 40, direction = -Right, HitAt = Time.time });
+		Frames(1);
+		Assert.False(Has<ThrowLanded>(f[1]) || Has<Staggered>(f[1]) || Has<HitLocked>(f[1]));
+		Assert.Equal(100f, StaminaOf(f[1]));
+	}
+
+	[Fact]
 	public void GrabWindowSpawnsAGrabEachFrameUntilItsTTLRunsOutOrALockZeroesIt()
 	{
 		var f = Ready(0)[0];
@@ -307,6 +317,20 @@ public class CombatTests : GameTest
 	}
 
 	[Fact]
+	public void StaggeredFighterLandingFastReboundsWithASmallSpark()
+	{
+		Settings();
+		var f = Fighter(0, 0.8f);
+		Frames(1);
+		Put(f, new Grounded { normal = Vector2.up, LandedAt = Time.time });
+		Put(f, new Staggered { TTL = 2, StaggerStrength = 5, staggerDir = Right, LastHit = Time.time - 1 });
+		Put(f, new Velocity(new Vector2(0, -6)));
+		Frames(1);
+		Assert.True(Data<Velocity>(f).y > 0);
+		Assert.Contains(Object.FindObjectsOfType<ColorSprite>(), c => c.transform.localScale.x == 2);
+	}
+
+	[Fact]
 	public void CanRecoverIsClearedOnceNotStaggered()
 	{
 		var f = Ready(0, 3);
@@ -319,8 +343,8 @@ public class CombatTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(0.5f, -0.03f, 0.01f, false)]
-	[InlineData(0.5f, -0.05f, -0.01f, true)]
+	[InlineData(0.5f, -0.01f, 0.01f, false)]
+	[InlineData(0.5f, -0.05f, -0.03f, true)]
 	[InlineData(3f, -0.03f, -0.03f, true)]
 	public void ExhaustedFighterRecoversOnlyOnTheGroundOrTouching(float y, float start, float expected, bool stillExhausted)
 	{
@@ -352,6 +376,17 @@ public class CombatTests : GameTest
 		Assert.Equal(expected, combo.Value);
 		Frames(3);
 		Assert.Equal(0, combo.Value);
+	}
+
+	[Fact]
+	public void EntityWithoutACounterGetsComboCounterDataOnce()
+	{
+		Settings();
+		var e = Em.CreateEntity(typeof(Stamina));
+		Frames(1);
+		Em.SetComponentData(e, new ComboCounter { Value = 3 });
+		Frames(1);
+		Assert.Equal(3, Em.GetComponentData<ComboCounter>(e).Value);
 	}
 
 	[Fact]

@@ -166,6 +166,17 @@ public class EnemiesAndMenuTests : GameTest
 		Assert.Equal(-10, screamer.transform.position.y, 1);
 	}
 
+	[Fact]
+	public void EachStaggeredEyeKnocksIntoTheFlyingEyeBesideIt()
+	{
+		Settings();
+		var eyes = new[] { Eye(-5, 3), Eye(-4, 3), Eye(5, 3), Eye(6, 3) };
+		Put(eyes[0], new Staggered { TTL = 9 });
+		Put(eyes[2], new Staggered { TTL = 9 });
+		Frames(2);
+		Assert.True(Has<Staggered>(eyes[1]) && Has<Staggered>(eyes[3]));
+	}
+
 	[Theory]
 	[InlineData("wall")]
 	[InlineData("staggered")]
@@ -182,7 +193,7 @@ public class EnemiesAndMenuTests : GameTest
 			wall.AddComponent<BoxCollider2D>();
 		}
 		if (why == "staggered") Put(eye, new Staggered { TTL = float.PositiveInfinity });
-		for (int i = 0; i < 60; i++) {
+		for (int i = 0; i < 200; i++) {
 			eye.GetComponent<TargetTracker>().isStunned = why == "stunned";
 			Frames(1);
 		}
@@ -337,8 +348,10 @@ public class EnemiesAndMenuTests : GameTest
 	{
 		SavedSlider(false).GetComponent<PlayerPrefsSliderValue>().SetValue(0.5f);
 		var heard = new List<float>();
-		SavedSlider(changeOnStart, heard);
+		var slider = SavedSlider(changeOnStart, heard);
 		Assert.Equal(told, heard.Count);
+		slider.value = 0.25f;
+		Assert.Equal(told + 1, heard.Count);
 	}
 
 	static AsteroidRespawner Respawner()
@@ -430,6 +443,7 @@ public class EnemiesAndMenuTests : GameTest
 		Assert.Equal(-3, post.fakeCore.GetPosition(0).x);
 		Assert.Equal(3, post.fakeCore.GetPosition(1).x);
 		Assert.Equal(Color.red, post.GetComponent<ParticleSystem>().main.startColor.colorMin);
+		Assert.Equal(ParticleSystemGradientMode.TwoColors, post.GetComponent<ParticleSystem>().main.startColor.mode);
 
 		var key = Engine.Prefab("PianoKey");
 		key.AddComponent<LineRenderer>();

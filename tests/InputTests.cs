@@ -108,6 +108,8 @@ public class InputTests : GameTest
 		var input = Data<PlayerInput>(f);
 		Assert.Equal(Vector2.zero, input.movement);
 		Assert.Equal(new Vector2(-0.6f, 0.8f), input.lastDirection);
+		// queued at 0.06 s, frame 3 at 60 a second
+		Assert.Equal(3, input.frame);
 	}
 
 	[Fact]
@@ -118,24 +120,23 @@ public class InputTests : GameTest
 		Put(f, new InputDisabled { TTL = 1 });
 		Put(f, Local(1, 0, S.Held));
 		Frames(3);
-		Assert.Single(f.GetComponent<InputBuffer>().bufferContents);
+		// the press, then the hold; the unchanged hold is not queued again
+		Assert.Equal(2, f.GetComponent<InputBuffer>().bufferContents.Count);
 	}
 
 	[Theory]
-	[InlineData(S.Held, S.Held, S.Held, 0.54f)]
+	[InlineData(S.Held, S.Held, S.Held, 0.52f)]
 	[InlineData(S.Null, S.Held, S.Pressed, 0.02f)]
 	[InlineData(S.Held, S.Null, S.Released, 0.6f)]
 	[InlineData(S.Pressed, S.Held, S.Held, 0.6f)]
-	public void QueuedEntryMergesButtonStatesWithThePreviousOne(S first, S then, S expected, float held)
+	public void InputThroughAnEmptyBufferMergesButtonStatesWithTheLastAddedOne(S first, S then, S expected, float held)
 	{
 		Settings();
 		var f = Fighter(0);
-		Put(f, new InputDisabled { TTL = 1 });
-		Put(f, Local(1, 0, first, 0.5f));
-		Frames(1);
+		f.GetComponent<InputBuffer>().lastAdded = new PlayerInput { jumpButtonState = B(first, 0.5f) };
 		Put(f, Local(0, 1, then, 0.6f));
 		Frames(1);
-		var jump = f.GetComponent<InputBuffer>().bufferContents.ToArray()[1].jumpButtonState;
+		var jump = Data<PlayerInput>(f).jumpButtonState;
 		Assert.Equal(expected, jump.state);
 		Assert.Equal(held, jump.heldTime, 4);
 	}
@@ -252,7 +253,7 @@ public class InputTests : GameTest
 		Assert.Equal(S.Held, pick.specialButtonState.state);
 		Assert.True(pick.movement.x > 0.99f);
 		Frames(1);
-		Assert.Equal(S.Held, Data<PlayerInput>(ai).specialButtonState.state);
+		Assert.Equal(S.Pressed, Data<PlayerInput>(ai).specialButtonState.state);
 		Assert.True(Has<SpecialCharging>(ai));
 	}
 

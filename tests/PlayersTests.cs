@@ -96,13 +96,15 @@ public class PlayersTests : GameTest
 	}
 
 	[Fact]
-	public void YuvConversionsUseTheOffsetChroma()
+	public void YuvConversionsRoundTrip()
 	{
 		var white = Color.white.RGBToYUV();
 		Assert.Equal(1f, white.Y, 4);
-		Assert.Equal(128f, white.U, 4);
-		Assert.Equal(128f, white.V, 4);
+		Assert.Equal(0f, white.U, 4);
+		Assert.Equal(0f, white.V, 4);
 		Assert.True(new YUV(0.5f, 0.1f, 0.1f).YUVToRGB() == new Color(0.61398374f, 0.40247497f, 0.703211f));
+		var back = new Color(0.2f, 0.6f, 0.9f).RGBToYUV().YUVToRGB();
+		Assert.Equal(new[] { 0.2f, 0.6f, 0.9f }, new[] { back.r, back.g, back.b }, (a, b) => Mathf.Abs(a - b) < 0.001f);
 	}
 
 	[Fact]
@@ -129,6 +131,8 @@ public class PlayersTests : GameTest
 		Settings();
 		var w = Object.Instantiate(Level.WinnerIndicatorPrefab());
 		var name = w.GetComponentsInChildren<TextMeshProUGUI>()[0];
+		w.SetActive(false);
+		w.SetActive(true);
 		CRBootstrap.Settings.GameWon(Color.red, "Red Player");
 		Assert.True(CRBootstrap.Settings.gameOver);
 		Assert.Equal(new[] { "Red Player", "WINS" }, w.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
@@ -164,11 +168,25 @@ public class PlayersTests : GameTest
 	}
 
 	[Fact]
-	public void ColorNamerGivesTheNearestNameWeightingHsv()
+	public void ColorNamerSkipsLinesWithoutAName()
+	{
+		var path = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "names.txt");
+		var names = System.IO.File.ReadAllText(path);
+		System.IO.File.WriteAllText(path, names + "\nFFFFFF\n");
+		try {
+			new GameObject().AddComponent<ColorNamer>();
+			Assert.Equal("Red", ColorNamer.GetName(Color.red));
+		} finally {
+			System.IO.File.WriteAllText(path, names);
+		}
+	}
+
+	[Fact]
+	public void ColorNamerGivesTheNearestNameWithHueGoingRound()
 	{
 		new GameObject().AddComponent<ColorNamer>();
-		// nearer to Red (FF0000) in RGB, to Crimson (DC143C) in weighted HSV
-		Assert.Equal("Crimson", ColorNamer.GetName(Hex("FF001A")));
+		// hue 0.98 is as near Red (FF0000) at 0 as Crimson (DC143C) at 0.97 once hue goes round
+		Assert.Equal("Red", ColorNamer.GetName(Hex("FF001A")));
 	}
 
 	[Theory]

@@ -53,7 +53,6 @@ namespace Unity.Mathematics
 		public static float floor(float x) => (float)Math.Floor(x);
 		public static float log10(float x) => (float)Math.Log10(x);
 		public static float sign(float x) => (x > 0f ? 1f : 0f) - (x < 0f ? 1f : 0f);
-		public static int asint(float x) => BitConverter.SingleToInt32Bits(x);
 		public static float dot(float2 x, float2 y) => x.x * y.x + x.y * y.y;
 		public static float2 normalize(float2 x) => x * (1f / (float)Math.Sqrt(dot(x, x)));
 		public static float2 normalizesafe(float2 x, float2 defaultvalue = new float2())
