@@ -20,7 +20,7 @@ public static class BlastSpawnSystem
 		// Spawns 0.3 units along the aim direction, so a unit-length direction puts the fireball
 		// just ahead of the caster rather than on top of it.
 		var fireballObject = GameObject.Instantiate(prefab, data.position + data.direction * 0.3f, Quaternion.identity);
-		EntityManager postUpdateCommands = World.Active.GetOrCreateManager<EntityManager>();
+		EntityManager entityManager = World.Active.GetOrCreateManager<EntityManager>();
 
 		// Setting visuals
 		SmallBlastVisuals visuals = fireballObject.GetComponent<SmallBlastVisuals>();
@@ -34,8 +34,8 @@ public static class BlastSpawnSystem
 		Vector2 direction = data.direction;
 
 		// Add components based on data and position
-		postUpdateCommands.AddComponentData(fireball, new Velocity(direction));
-		postUpdateCommands.AddComponentData(fireball, new PlayerSmallBlast()
+		entityManager.AddComponentData(fireball, new Velocity(direction));
+		entityManager.AddComponentData(fireball, new PlayerSmallBlast()
 		{
 			parent = data.parent,
 			direction = direction,
@@ -50,7 +50,7 @@ public static class BlastSpawnSystem
 	public static void FireballAlt(BlastSpawnData data, GameObject prefab)
 	{// Instantiate a new one, and internally instantiate entity
 		var fireballObject = GameObject.Instantiate(prefab, data.position + data.direction * 0.3f, Quaternion.identity);
-		EntityManager postUpdateCommands = World.Active.GetOrCreateManager<EntityManager>();
+		EntityManager entityManager = World.Active.GetOrCreateManager<EntityManager>();
 
 		// Setting visuals
 		SmallBlastVisuals visuals = fireballObject.GetComponent<SmallBlastVisuals>();
@@ -63,8 +63,8 @@ public static class BlastSpawnSystem
 		Vector2 direction = data.direction;
 
 		// Add components based on data and position
-		postUpdateCommands.AddComponentData(fireball, new Velocity(direction));
-		postUpdateCommands.AddComponentData(fireball, new PlayerSmallBlast()
+		entityManager.AddComponentData(fireball, new Velocity(direction));
+		entityManager.AddComponentData(fireball, new PlayerSmallBlast()
 		{
 			parent = data.parent,
 			direction = direction,
@@ -82,7 +82,7 @@ public static class BlastSpawnSystem
 		// LookRotation with forward as the view axis turns the prefab's up axis to face the blast
 		// direction in the 2D plane.
 		var blastObject = GameObject.Instantiate(prefab, data.position, Quaternion.LookRotation(Vector3.forward, data.direction));
-		EntityManager postUpdateCommands = World.Active.GetOrCreateManager<EntityManager>();
+		EntityManager entityManager = World.Active.GetOrCreateManager<EntityManager>();
 
 		// Setting visuals
 		BlastVisuals blastVisuals = blastObject.GetComponent<BlastVisuals>();
@@ -97,7 +97,7 @@ public static class BlastSpawnSystem
 		float4 colorF = new float4(data.color.r, data.color.g, data.color.b, data.color.a);
 
 		// Add components based on data and position
-		postUpdateCommands.AddComponentData(blast, new PlayerBlast() {
+		entityManager.AddComponentData(blast, new PlayerBlast() {
 			parent = data.parent,
 			ttl = data.duration,
 			direction = direction,
@@ -106,7 +106,7 @@ public static class BlastSpawnSystem
 
 		// Blasting goes on the caster, not the blast, and keeps a reference back to the blast
 		// entity; HeldTime and TTL both start at the full duration.
-		postUpdateCommands.AddComponentData(data.parent, new Blasting()
+		entityManager.AddComponentData(data.parent, new Blasting()
 		{
 			HeldTime = data.duration,
 			TTL = data.duration,
@@ -137,7 +137,7 @@ public static class BlastSpawnSystem
 		GameObject prefab = settings.BlastBattlePrefab;
 
 		var battleBlastObject = GameObject.Instantiate(prefab, data.position, Quaternion.LookRotation(Vector3.forward, data.direction));
-		EntityManager postUpdateCommands = World.Active.GetOrCreateManager<EntityManager>();
+		EntityManager entityManager = World.Active.GetOrCreateManager<EntityManager>();
 
 		BattleBlast battleBlastStyler = battleBlastObject.GetComponent<BattleBlast>();
 		battleBlastStyler.SetColors(data.colorA, data.colorB);
@@ -155,11 +155,11 @@ public static class BlastSpawnSystem
 
 		// Both blasts must still carry PlayerBlast and their parents must have a Transform, or
 		// these lookups fail.
-		PlayerBlast blastA = postUpdateCommands.GetComponentData<PlayerBlast>(battle.blastA);
-		PlayerBlast blastB = postUpdateCommands.GetComponentData<PlayerBlast>(battle.blastB);
+		PlayerBlast blastA = entityManager.GetComponentData<PlayerBlast>(battle.blastA);
+		PlayerBlast blastB = entityManager.GetComponentData<PlayerBlast>(battle.blastB);
 
-		parentTransformA = postUpdateCommands.GetComponentObject<Transform>(blastA.parent);
-		parentTransformB = postUpdateCommands.GetComponentObject<Transform>(blastB.parent);
+		parentTransformA = entityManager.GetComponentObject<Transform>(blastA.parent);
+		parentTransformB = entityManager.GetComponentObject<Transform>(blastB.parent);
 
 		BattleGeometry geo = new BattleGeometry()
 		{
@@ -170,16 +170,16 @@ public static class BlastSpawnSystem
 		float length = Vector3.Distance(geo.positionA, geo.positionB);
 
 
-		postUpdateCommands.AddComponentData(battleBlast, geo);
-		postUpdateCommands.AddComponentData(battleBlast, battle);
+		entityManager.AddComponentData(battleBlast, geo);
+		entityManager.AddComponentData(battleBlast, battle);
 		// Locus is set after the battle entity gets its own copy, so only the two blasts' copies
 		// point back to the battle entity.
 		battle.Locus = battleBlast;
 
-		postUpdateCommands.AddComponentData(battle.blastA, battle);
+		entityManager.AddComponentData(battle.blastA, battle);
 		// The second blast gets the normal flipped, so each side sees the clash from its own
 		// facing; the order of these three adds matters.
 		battle.normal *= -1;
-		postUpdateCommands.AddComponentData(battle.blastB, battle);
+		entityManager.AddComponentData(battle.blastB, battle);
 	}
 }

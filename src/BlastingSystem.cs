@@ -32,7 +32,7 @@ public class BlastingSystem : ComponentSystem
 	protected override void OnUpdate ()
 	{
 		var blasts = new List<BlastSpawnData> ();
-		var fireballs = new List<BlastSpawnData> ();
+		var hitSpawns = new List<BlastSpawnData> ();
 
 		for (int i = 0; i < _data.Length; i++) {
 			
@@ -43,7 +43,7 @@ public class BlastingSystem : ComponentSystem
 
 			if (hit.collider != null) //we hit something
 			{
-				fireballs.Add (new BlastSpawnData {
+				hitSpawns.Add (new BlastSpawnData {
 					color = _data.Colors [i].Value,
 					duration = 1.5f,
 					position = hit.point,
@@ -72,8 +72,8 @@ public class BlastingSystem : ComponentSystem
 			BlastSpawnSystem.Blast (blast);
 		}
 
-		foreach (var blast in fireballs) {
-			GroundHitSpawnSystem.SpawnFireballHit (blast);
+		foreach (var hitSpawn in hitSpawns) {
+			GroundHitSpawnSystem.SpawnFireballHit (hitSpawn);
 		}
 
 

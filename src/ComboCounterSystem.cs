@@ -39,7 +39,7 @@ public class ComboCounterSystem : ComponentSystem
         float dt = Time.deltaTime;
         float decayTime = 1f; //one second
         var manager = World.Active.GetOrCreateManager<EntityManager>();
-        var sided = new List<Entity>();
+        var soundedAttackers = new List<Entity>();
         for (int i = 0; i < _missing.Length; i++)
         {
             var commands = PostUpdateCommands;
@@ -70,12 +70,12 @@ public class ComboCounterSystem : ComponentSystem
             combo.SetPosition(_landed.Attacks[i].point);
             // The hit sound plays once per attacker per frame, even when several hits landed. Hits
             // on blocking targets are left out by the filter.
-            if (!sided.Contains(_landed.Attacks[i].attacker))
+            if (!soundedAttackers.Contains(_landed.Attacks[i].attacker))
             {
                 var s = _landed.Staminas[i];
                 // The victim's stamina is passed to the sound.
                 CRBootstrap.Settings.PlayHitSound(s.currentStamina);
-                sided.Add(_landed.Attacks[i].attacker);
+                soundedAttackers.Add(_landed.Attacks[i].attacker);
             }
         }
        

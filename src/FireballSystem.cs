@@ -31,8 +31,8 @@ public class FireballSystem : ComponentSystem
 
 	protected override void OnUpdate ()
 	{
-		var blasts = new List<BlastSpawnData>();
-		var fireballs = new List<BlastSpawnData> ();
+		var fireballs = new List<BlastSpawnData>();
+		var hitSpawns = new List<BlastSpawnData> ();
 		var entityManager = World.Active.GetOrCreateManager<EntityManager> ();
 
 		for (int i = 0; i < _data.Length; i++) {
@@ -44,7 +44,7 @@ public class FireballSystem : ComponentSystem
 
 			if (hit.collider != null) //we hit something
 			{
-				fireballs.Add (new BlastSpawnData {
+				hitSpawns.Add (new BlastSpawnData {
 					color = _data.Colors [i].Value,
 					duration = 1,
 					position = hit.point,
@@ -52,7 +52,7 @@ public class FireballSystem : ComponentSystem
 					parent = _data.Entities [i]
 				});
 			} else {
-				blasts.Add (new BlastSpawnData {
+				fireballs.Add (new BlastSpawnData {
 					color = _data.Colors [i].Value,
 					Damage = 10,
 					isMelee = false,
@@ -104,14 +104,14 @@ public class FireballSystem : ComponentSystem
 		}
 
 
-		foreach (var blast in blasts)
+		foreach (var fireball in fireballs)
 		{
-			BlastSpawnSystem.Fireball (blast);
+			BlastSpawnSystem.Fireball (fireball);
 		}
 
-		foreach (var blast in fireballs)
+		foreach (var hitSpawn in hitSpawns)
         {
-			GroundHitSpawnSystem.SpawnFireballHit (blast);
+			GroundHitSpawnSystem.SpawnFireballHit (hitSpawn);
 		}
 
 	}

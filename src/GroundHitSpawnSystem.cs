@@ -25,7 +25,7 @@ public static class GroundHitSpawnSystem
     /// </summary>
     public static void InitPool(int size)
     {
-        var obj = new GameObject("ReusableHits");
+        var parent = new GameObject("ReusableHits");
         groundHits = new List<GameObject>();
         playerHits = new List<GameObject>();
         fireHits = new List<GameObject>();
@@ -34,30 +34,30 @@ public static class GroundHitSpawnSystem
         otherHits = new List<GameObject>();
         for (int i = 0; i < size; ++i)
         {
-            var obj1 = UnityEngine.Object.Instantiate(CRBootstrap.Settings.GroundHitPrefab);
-            obj1.transform.parent = obj.transform;
-            obj1.SetActive(false);
-            groundHits.Add(obj1);
+            var groundHit = UnityEngine.Object.Instantiate(CRBootstrap.Settings.GroundHitPrefab);
+            groundHit.transform.parent = parent.transform;
+            groundHit.SetActive(false);
+            groundHits.Add(groundHit);
 
-            var obj2 = UnityEngine.Object.Instantiate(CRBootstrap.Settings.PlayerHitPrefab);
-            obj2.transform.parent = obj.transform;
-            obj2.SetActive(false);
-            playerHits.Add(obj2);
+            var playerHit = UnityEngine.Object.Instantiate(CRBootstrap.Settings.PlayerHitPrefab);
+            playerHit.transform.parent = parent.transform;
+            playerHit.SetActive(false);
+            playerHits.Add(playerHit);
 
-            var obj3 = UnityEngine.Object.Instantiate(CRBootstrap.Settings.PlayerBurningPrefab);
-            obj3.transform.parent = obj.transform;
-            obj3.SetActive(false);
-            fireHits.Add(obj3);
+            var fireHit = UnityEngine.Object.Instantiate(CRBootstrap.Settings.PlayerBurningPrefab);
+            fireHit.transform.parent = parent.transform;
+            fireHit.SetActive(false);
+            fireHits.Add(fireHit);
 
-            var obj4 = UnityEngine.Object.Instantiate(CRBootstrap.Settings.PlayerOtherHitPrefab);
-            obj4.transform.parent = obj.transform;
-            obj4.SetActive(false);
-            otherHits.Add(obj4);
+            var otherHit = UnityEngine.Object.Instantiate(CRBootstrap.Settings.PlayerOtherHitPrefab);
+            otherHit.transform.parent = parent.transform;
+            otherHit.SetActive(false);
+            otherHits.Add(otherHit);
 
-            var obj5 = UnityEngine.Object.Instantiate(CRBootstrap.Settings.PlayerDeathPrefab);
-            obj5.transform.parent = obj.transform;
-            obj5.SetActive(false);
-            deathHits.Add(obj5);
+            var deathHit = UnityEngine.Object.Instantiate(CRBootstrap.Settings.PlayerDeathPrefab);
+            deathHit.transform.parent = parent.transform;
+            deathHit.SetActive(false);
+            deathHits.Add(deathHit);
 
         }
     }

@@ -65,7 +65,7 @@ public class GroundedAnimatorSystem : ComponentSystem
     public ComponentArray<AnimatorComponent> Animators;
     public ComponentDataArray<PlayerInput> Player;
     public ComponentDataArray<Velocity> Velocities;
-    public ComponentDataArray<Exhausted> Staggered;
+    public ComponentDataArray<Exhausted> ExhaustedPlayers;
 
     public SubtractiveComponent<Grounded> Groundeds;
     public SubtractiveComponent<HitLocked> Locked;

@@ -49,7 +49,7 @@ public class GroundedPlayerInputSystem : ComponentSystem
     public ComponentDataArray<Position2D> Positions;
     public SubtractiveComponent<Staggered> _staggers;
     public SubtractiveComponent<HitLocked> _locked;
-    public SubtractiveComponent<Exhausted> _exhasuted;
+    public SubtractiveComponent<Exhausted> _exhausted;
 
     public ComponentArray<Transform> Transforms;
   }

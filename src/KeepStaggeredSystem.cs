@@ -37,11 +37,11 @@ public class KeepStaggeredSystem : ComponentSystem
 		}
 
 		for(int i = 0; i < _keepStaggered.Length; ++i) {
-			var temp = _keepStaggered.Staggers[i];
-			temp.TTL = float.PositiveInfinity;
+			var stagger = _keepStaggered.Staggers[i];
+			stagger.TTL = float.PositiveInfinity;
 			// E.g. a stagger of 4 with minStrength 9 is raised to 9, and 12 stays 12.
-			temp.StaggerStrength = math.max(temp.StaggerStrength, _keepStaggered.Baselines[i].minStrength);
-			_keepStaggered.Staggers[i] = temp;
+			stagger.StaggerStrength = math.max(stagger.StaggerStrength, _keepStaggered.Baselines[i].minStrength);
+			_keepStaggered.Staggers[i] = stagger;
 		}
     }
 }

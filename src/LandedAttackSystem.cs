@@ -242,7 +242,7 @@ public class LandedAttackSystem : ComponentSystem
         //Clean Throws
         for (int i = 0; i < _alsoToRemove.Length; i++)
         {
-            var parry = _alsoToRemove.LandedAttacks[i];
+            var landedThrow = _alsoToRemove.LandedAttacks[i];
             // A throw only counts while the attacker still holds Grabbing and the target is
             // neither staggered nor already locked.
             if (_alsoToRemove.LandedAttacks[i].attacker != _alsoToRemove.Entities[i] &&
@@ -280,7 +280,7 @@ public class LandedAttackSystem : ComponentSystem
                             // Ends the grab on the attacker's side and points it along the throw
                             // direction.
                             grabbing.TTL = 0;
-                            grabbing.direction = parry.direction;
+                            grabbing.direction = landedThrow.direction;
                             PostUpdateCommands.SetComponent(_alsoToRemove.LandedAttacks[i].attacker, grabbing);
                             PostUpdateCommands.AddComponent(_alsoToRemove.LandedAttacks[i].attacker, new HitLocked
                             {
@@ -327,19 +327,19 @@ public class LandedAttackSystem : ComponentSystem
         for (int i = 0; i < _staggered.Length; i++)
         {
             var landed = _staggered.LandedAttacks[i];
-            var based = _staggered.Staggers[i];
+            var stagger = _staggered.Staggers[i];
             var stamina = _staggered.Staminas[i];
             stamina.currentStamina = math.min(math.max(stamina.currentStamina - landed.AttackStrength, -stamina.maxStamina), stamina.currentStamina);
             _staggered.Staminas[i] = stamina;
 
-            based.staggerDir = landed.direction;
+            stagger.staggerDir = landed.direction;
             // Here LastHit takes the hit time. The fresh-stagger paths copy landed.LastHit
             // instead.
-            based.LastHit = landed.HitAt;
-            based.TTL = math.clamp(landed.AttackStrength * stamina.staggerCoefficient() * 0.5f, 0.5f, 2f);
-            based.StaggerStrength += landed.AttackStrength * stamina.staggerCoefficient();
+            stagger.LastHit = landed.HitAt;
+            stagger.TTL = math.clamp(landed.AttackStrength * stamina.staggerCoefficient() * 0.5f, 0.5f, 2f);
+            stagger.StaggerStrength += landed.AttackStrength * stamina.staggerCoefficient();
             groundSpawns.Add(landed);
-            _staggered.Staggers[i] = based;
+            _staggered.Staggers[i] = stagger;
         }
 
         for (int i = 0; i < _attacking.Length; i++)

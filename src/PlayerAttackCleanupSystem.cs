@@ -33,7 +33,7 @@ public class PlayerAttackCleanupSystem : ComponentSystem
         // Shared across attacks and grabs, so an entity is hit by at most one attack or grab per
         // update; attacks are processed first and therefore take precedence over grabs.
         var hitEnts = new List<Entity>();
-        var arrayList = new List<GroundHitSpawnData>();
+        var groundSpawns = new List<GroundHitSpawnData>();
         var manager = World.Active.GetOrCreateManager<EntityManager>();
         List<Entity> entsToRemove = new List<Entity>();
         for (int i = 0; i < _data.Length; i++)
@@ -163,7 +163,7 @@ public class PlayerAttackCleanupSystem : ComponentSystem
             entsToRemove.Add(_grabs.Entities[i]);
         }
 
-        foreach (var groundData in arrayList)
+        foreach (var groundData in groundSpawns)
         {
             GroundHitSpawnSystem.SpawnGroundHit(groundData);
         }

@@ -13,9 +13,9 @@ public static class PlayerAttackSpawnSystem
 {
 	public static void Attack(PlayerAttackSpawnData data)
 	{
-		EntityManager postUpdateCommands = World.Active.GetOrCreateManager<EntityManager>();
+		EntityManager entityManager = World.Active.GetOrCreateManager<EntityManager>();
 
-		Entity attackEntity = postUpdateCommands.CreateEntity(typeof(PlayerAttack));
+		Entity attackEntity = entityManager.CreateEntity(typeof(PlayerAttack));
 
 		// A mask of 0 means the default: players, ground and enemies.
 		if (data.maskLayers == 0)
@@ -26,7 +26,7 @@ public static class PlayerAttackSpawnSystem
 		}
 
 		// Add components based on data and position
-		postUpdateCommands.SetComponentData(attackEntity, new PlayerAttack()
+		entityManager.SetComponentData(attackEntity, new PlayerAttack()
 		{
 			CreatedAt = Time.time,
 			direction = data.direction,
@@ -41,15 +41,15 @@ public static class PlayerAttackSpawnSystem
 
 	public static void Grab(PlayerAttackSpawnData data)
 	{
-		EntityManager postUpdateCommands = World.Active.GetOrCreateManager<EntityManager>();
+		EntityManager entityManager = World.Active.GetOrCreateManager<EntityManager>();
 
 		// A grab from an owner that no longer exists is dropped; Attack does not make this check.
-		if (!postUpdateCommands.Exists(data.originator))
+		if (!entityManager.Exists(data.originator))
 		{
 			return;
 		}
 
-		Entity attackEntity = postUpdateCommands.CreateEntity(typeof(PlayerGrab));
+		Entity attackEntity = entityManager.CreateEntity(typeof(PlayerGrab));
 		if (data.maskLayers == 0)
 		{
 			data.maskLayers = (int)CRBootstrap.Settings.playerMask
@@ -58,7 +58,7 @@ public static class PlayerAttackSpawnSystem
 		}
 
 		// Add components based on data and position
-		postUpdateCommands.SetComponentData(attackEntity, new PlayerGrab()
+		entityManager.SetComponentData(attackEntity, new PlayerGrab()
 		{
 			CreatedAt = Time.time,
 			direction = data.direction,

@@ -98,16 +98,16 @@ public class PlayerAttackingSystem : ComponentSystem
 
             PostUpdateCommands.RemoveComponent<AttackCharging>(_chargers.Entities[i]);
             var heldTime = time - _chargers.Chargers[i].StartedAt;
-            var staminA = _chargers.Staminas[i];
+            var stamina = _chargers.Staminas[i];
             // A release always costs 20 times the usage rate; with a positive rate, going below
             // zero is pushed to at least -20, e.g. -5 becomes -20.
-            staminA.currentStamina -= 20f * CRBootstrap.Settings.AbilityStaminaUsageRate;
-            if (CRBootstrap.Settings.AbilityStaminaUsageRate > 0f && staminA.currentStamina < 0f)
+            stamina.currentStamina -= 20f * CRBootstrap.Settings.AbilityStaminaUsageRate;
+            if (CRBootstrap.Settings.AbilityStaminaUsageRate > 0f && stamina.currentStamina < 0f)
             {
-                staminA.currentStamina = math.min(staminA.currentStamina, -20f);
+                stamina.currentStamina = math.min(stamina.currentStamina, -20f);
             }
 
-            _chargers.Staminas[i] = staminA;
+            _chargers.Staminas[i] = stamina;
             var pos = _chargers.Positions[i].Value;
             var dir = _chargers.Inputs[i].movement;
 

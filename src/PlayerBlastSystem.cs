@@ -95,14 +95,14 @@ public class PlayerBlastSystem : ComponentSystem
         public readonly int Length;
         public EntityArray Entities;
         public GameObjectArray GameObjects;
-        public ComponentDataArray<PlayerInput> CurrentIntput;
+        public ComponentDataArray<PlayerInput> CurrentInput;
         public ComponentDataArray<DodgeRolling> Dodgers;
     }
 
     protected override void OnUpdate()
     {
         var firedBlastSpawns = new List<BlastSpawnData>();
-        var fireballPositions = new List<BlastSpawnData>();
+        var postBeamSpawns = new List<BlastSpawnData>();
         var manager = World.Active.GetOrCreateManager<EntityManager>();
         for (int i = 0; i < _data.Length; i++)
         {
@@ -125,18 +125,18 @@ public class PlayerBlastSystem : ComponentSystem
             // length 15 with the centre 7.5 units ahead.
             float dist = _data.Visuals[i].dist * 30f;
             Vector3 bp = _data.Transforms[i].position;
-            Vector3 orienetation = _data.Transforms[i].up;
-            Vector3 actualBeamPosition = bp + orienetation * dist * 0.5f;
+            Vector3 orientation = _data.Transforms[i].up;
+            Vector3 actualBeamPosition = bp + orientation * dist * 0.5f;
             var spawnData = new BlastSpawnData
             {
                 position = actualBeamPosition,
-                direction  = Vector2.Perpendicular(orienetation),
+                direction  = Vector2.Perpendicular(orientation),
                 duration = dist,
                 color = _data.Visuals[i].color,
                 parent = parent,
                 Damage = 100f
             };
-            fireballPositions.Add(spawnData);
+            postBeamSpawns.Add(spawnData);
             firedBlastSpawns.Add(spawnData);
             // The entity is destroyed through the command buffer, because destroying it directly
             // would change the injected arrays while the loop is still reading them.
@@ -149,11 +149,11 @@ public class PlayerBlastSystem : ComponentSystem
         
         for (int i = 0; i < _uninvincible.Length; i++)
         {
-            var ii = _uninvincible.Invincibles[i];
+            var invincible = _uninvincible.Invincibles[i];
             // The TTL counts down in seconds. The GameObject sits on layer 2 while the TTL is
             // positive and goes back to layer 0 once it runs out.
-            ii.TTL -= Time.deltaTime;
-            if (ii.TTL <= 0f)
+            invincible.TTL -= Time.deltaTime;
+            if (invincible.TTL <= 0f)
             {
                 _uninvincible.GameObjects[i].layer = 0;
                 PostUpdateCommands.RemoveComponent<Invincible>(_uninvincible.Entities[i]);
@@ -162,29 +162,29 @@ public class PlayerBlastSystem : ComponentSystem
                 _uninvincible.GameObjects[i].layer = 2;
             // The struct is written back on every path, because ComponentDataArray hands out
             // copies.
-            _uninvincible.Invincibles[i] = ii;
+            _uninvincible.Invincibles[i] = invincible;
             
         }
         
         for (int i = 0; i < _undodge.Length; i++)
         {
-            var dd = _undodge.Dodgers[i];
-            dd.TTL -= Time.deltaTime;
-            var ii = _undodge.CurrentIntput[i];
+            var dodge = _undodge.Dodgers[i];
+            dodge.TTL -= Time.deltaTime;
+            var input = _undodge.CurrentInput[i];
             // When jump is not held the dodge drains twice as fast, so holding jump stretches the
             // roll to its full TTL.
-            if (ii.jumpButtonState.state != PlayerInput.ButtonState.State.Held)
-                dd.TTL -= Time.deltaTime;
+            if (input.jumpButtonState.state != PlayerInput.ButtonState.State.Held)
+                dodge.TTL -= Time.deltaTime;
 
-            if (dd.TTL <= 0f)
+            if (dodge.TTL <= 0f)
                 PostUpdateCommands.RemoveComponent<DodgeRolling>(_undodge.Entities[i]);
-            _undodge.Dodgers[i] = dd;
+            _undodge.Dodgers[i] = dodge;
             
         }
 
         // Spawns are posted after all the loops, so no spawn runs while a filter is still being
         // walked.
-        foreach (var bs in fireballPositions)
+        foreach (var bs in postBeamSpawns)
         {
             BlastSpawnSystem.PostBeam(bs);
         }

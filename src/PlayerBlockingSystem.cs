@@ -62,7 +62,7 @@ public class PlayerBlockingSystem : ComponentSystem
     [Inject] private UnblockFilter _unblock;
     [Inject] private ExhaustedBlockers _exhausted;
     [Inject] private GrabbingFilter _grabbers;
-    [Inject] private StaggeredBlockers _thrown;
+    [Inject] private StaggeredBlockers _staggeredBlockers;
     [Inject] private SuccessfulGrabs _successfulGrabs;
     
     
@@ -70,7 +70,7 @@ public class PlayerBlockingSystem : ComponentSystem
     {
         float time = Time.time;
 
-        var attackArray = new List<PlayerAttackSpawnData>();
+        var grabSpawns = new List<PlayerAttackSpawnData>();
         
         for (int i = 0; i < _unblock.Length; i++)
         {
@@ -95,9 +95,9 @@ public class PlayerBlockingSystem : ComponentSystem
             PostUpdateCommands.RemoveComponent<Blocking>(_exhausted.Entities[i]);
         }
         
-        for (int i = 0; i < _thrown.Length; i++)
+        for (int i = 0; i < _staggeredBlockers.Length; i++)
         {
-            PostUpdateCommands.RemoveComponent<Blocking>(_thrown.Entities[i]);
+            PostUpdateCommands.RemoveComponent<Blocking>(_staggeredBlockers.Entities[i]);
         }
 
         // While a grab window is open a grab attack is spawned every update, at radius 1 around
@@ -121,7 +121,7 @@ public class PlayerBlockingSystem : ComponentSystem
             }
             else
             {
-                attackArray.Add(attack);
+                grabSpawns.Add(attack);
             }
             // Written back in both branches; the removal is deferred, so the decremented TTL lands
             // first.
@@ -138,9 +138,9 @@ public class PlayerBlockingSystem : ComponentSystem
         }
 
         // Spawned after the loops so spawning does not disturb the injected arrays mid-iteration.
-        foreach (var spawDat in attackArray)
+        foreach (var grabSpawn in grabSpawns)
         {
-            PlayerAttackSpawnSystem.Grab(spawDat);
+            PlayerAttackSpawnSystem.Grab(grabSpawn);
         }
     }
 }

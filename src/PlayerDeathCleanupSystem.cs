@@ -17,13 +17,13 @@ public class PlayerDeathCleanupSystem : ComponentSystem
     protected override void OnUpdate()
     {
 		for (int i = 0; i < _deaths.Length; ++i) {
-			var temp = _deaths.Deaths[i];
+			var death = _deaths.Deaths[i];
 			// TTL counts down and is written back each frame. Once below zero, the entity is
 			// destroyed after the update.
-			temp.TTL -= Time.deltaTime;
-			_deaths.Deaths[i] = temp;
+			death.TTL -= Time.deltaTime;
+			_deaths.Deaths[i] = death;
 
-			if(temp.TTL< 0) {
+			if(death.TTL< 0) {
 				PostUpdateCommands.DestroyEntity(_deaths.Entities[i]);
 			}
 		}

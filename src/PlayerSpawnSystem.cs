@@ -134,13 +134,13 @@ public class PlayerSpawnSystem : ComponentSystem
 		if(!anyGettingRemoved && playingPlayers == 1 && sleepingPlayers > 0 && playingPlayers + sleepingPlayers > 1 && lastPlaying != null) {
 			gameOverFrames += 1;
 			if(gameOverFrames > 1) {
-				string temp = ColorNamer.GetName(lastPlaying.Color);
+				string winnerName = ColorNamer.GetName(lastPlaying.Color);
 				// A black outline means no second colour, so only the main colour is named.
 				if (lastPlaying.OutlineColor != Color.black) {
-					temp = temp + " and " + ColorNamer.GetName(lastPlaying.OutlineColor);
+					winnerName = winnerName + " and " + ColorNamer.GetName(lastPlaying.OutlineColor);
 				}
-				temp += lastPlaying.ControllerId >= 0 ? " Player" : " CPU";
-				CRBootstrap.Settings.GameWon(lastPlaying.Color, temp);
+				winnerName += lastPlaying.ControllerId >= 0 ? " Player" : " CPU";
+				CRBootstrap.Settings.GameWon(lastPlaying.Color, winnerName);
 			}
 		} else {
 			gameOverFrames = 0;
@@ -155,13 +155,13 @@ public class PlayerSpawnSystem : ComponentSystem
 		}
 
 		foreach (Entity e in toDestroy) {
-			var to = em.GetComponentObject<Transform>(e);
+			var avatarTransform = em.GetComponentObject<Transform>(e);
 			// Moved far away first so it stops touching anything while the GameObject lingers one
 			// fixedDeltaTime after the entity. Cleanup is sent before destruction.
-			to.position = Vector3.one * 100000;
+			avatarTransform.position = Vector3.one * 100000;
             PostUpdateCommands.DestroyEntity(e);
-            to.gameObject.SendMessage("Cleanup");
-            GameObject.Destroy(to.gameObject, Time.fixedDeltaTime);
+            avatarTransform.gameObject.SendMessage("Cleanup");
+            GameObject.Destroy(avatarTransform.gameObject, Time.fixedDeltaTime);
 		}
 
 		// A join after the first second raises every active player's stock to at least

@@ -27,8 +27,8 @@ public class PlayerStaticAttackSystem : ComponentSystem
     
     protected override void OnUpdate()
     {
-        var attackArray = new List<PlayerAttackSpawnData>();
-        var arrayList = new List<GroundHitSpawnData>();
+        var attackSpawns = new List<PlayerAttackSpawnData>();
+        var groundSpawns = new List<GroundHitSpawnData>();
         var time = Time.time;
         for (int i = 0; i < _attacks.Length; i++)
         {
@@ -98,7 +98,7 @@ public class PlayerStaticAttackSystem : ComponentSystem
                             // Several entity colliders can each queue an attack in the same
                             // update; the flag only stops later updates.
                             att.hasSpawned = 1;
-                            attackArray.Add(attackData);
+                            attackSpawns.Add(attackData);
                         }
                         else
                         {
@@ -126,7 +126,7 @@ public class PlayerStaticAttackSystem : ComponentSystem
                 // entity shows groundData was filled in this update.
                 if (directionWasSpawned == false && groundData.Originator == _attacks.Entities[i])
                 {
-                    arrayList.Add(groundData);
+                    groundSpawns.Add(groundData);
                     // Marked spawned so the ground hit does not repeat; if nothing at all was
                     // touched, the check runs again next update.
                     att.hasSpawned = 1;
@@ -135,14 +135,14 @@ public class PlayerStaticAttackSystem : ComponentSystem
             }
         }
 
-        foreach (var attackData in attackArray)
+        foreach (var attackData in attackSpawns)
         {
             PlayerAttackSpawnSystem.Attack(attackData);
         }
         
-        foreach (var attackData in arrayList)
+        foreach (var groundSpawn in groundSpawns)
         {
-            GroundHitSpawnSystem.SpawnGroundHit(attackData);
+            GroundHitSpawnSystem.SpawnGroundHit(groundSpawn);
         }
     }
 }

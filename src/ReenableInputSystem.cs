@@ -54,11 +54,11 @@ public class ReenableInputSystem : ComponentSystem
 	protected override void OnUpdate()
 	{
 		//Loop through the diabled input filter (components found with InputDisabled) and reduce their TTL
-		var randomVariable = Time.deltaTime;
+		var deltaTime = Time.deltaTime;
 		for(var i = 0; i < _disabledInputs.Length; i++)
 		{
 			InputDisabled disabled = _disabledInputs.Disabled[i];
-			disabled.TTL -= randomVariable;
+			disabled.TTL -= deltaTime;
 			// Removal is deferred to PostUpdateCommands; the decremented TTL is still written back
 			// this frame.
 			if(disabled.TTL < 0)
@@ -81,7 +81,7 @@ public class ReenableInputSystem : ComponentSystem
 		for(var i = 0; i < _staggered.Length; i++)
 		{
 			Staggered staggered = _staggered.Staggers[i];
-			staggered.TTL -= randomVariable;
+			staggered.TTL -= deltaTime;
 			if(staggered.TTL <= 0)
 			{
 				PostUpdateCommands.RemoveComponent<Staggered>(_staggered.Entities[i]);
@@ -92,7 +92,7 @@ public class ReenableInputSystem : ComponentSystem
 		for(var i = 0; i < _joined.Length; i++)
 		{
 			RecentlyJoined joined = _joined.Joins[i];
-			joined.TTL -= randomVariable;
+			joined.TTL -= deltaTime;
 			if(joined.TTL <= 0)
 			{
 				PostUpdateCommands.RemoveComponent<RecentlyJoined>(_joined.Entities[i]);
@@ -106,7 +106,7 @@ public class ReenableInputSystem : ComponentSystem
 		for(var i = 0; i < _awaiting.Length; i++)
 		{
 			AwaitingInput awaiting = _awaiting.Waits[i];
-			awaiting.TTL -= randomVariable;
+			awaiting.TTL -= deltaTime;
 			_awaiting.Waits[i] = awaiting;
 			var anyButton = false;
 			foreach(var button in _awaiting.Inputs[i].buttonStates())

@@ -62,7 +62,7 @@ public class StaggerBounceSystem : ComponentSystem
             Vector2 pos = _toBounce.Positions[i].Value;
             var vel = _toBounce.Velocities[i].asVector2();
             var stamina = _toBounce.Staminas[i];
-            var sgr = _toBounce.Staggers[i];
+            var stagger = _toBounce.Staggers[i];
 
             var contacts = _toBounce.Colliders[i].contacts;
 
@@ -75,7 +75,7 @@ public class StaggerBounceSystem : ComponentSystem
                 var spawn = new GroundHitSpawnData
                 {
                     position = pos,
-                    normal = sgr.staggerDir,
+                    normal = stagger.staggerDir,
                     Damage = 10,
                     strength = 1,
                     Originator = new Entity()
@@ -87,17 +87,17 @@ public class StaggerBounceSystem : ComponentSystem
                 // For light staggers with stamina left, the new stagger direction follows the
                 // bounce, except off a Shield-layer collider.
                 if (stamina.currentStamina > 0 &&
-                    sgr.StaggerStrength < 10 &&
+                    stagger.StaggerStrength < 10 &&
                     bestContact.collider.gameObject.layer != LayerMask.NameToLayer("Shield"))
                 {
                     Debug.DrawLine(pos, pos + contacts[0].normal * 5, Color.magenta, 1);
-                    sgr.staggerDir = vel.normalized;
-                    spawn.normal = sgr.staggerDir;
+                    stagger.staggerDir = vel.normalized;
+                    spawn.normal = stagger.staggerDir;
                 }
 
                 // Any stagger above 1 makes a sound, a small spark and a 0.05 s micro-pause, which
                 // keeps the fighter out of this filter next frame.
-                if (sgr.StaggerStrength > 1)
+                if (stagger.StaggerStrength > 1)
                 {
                     CRBootstrap.Settings.PlayBonkSound(200);
                     smallSpawnBounces.Add(spawn);
@@ -112,17 +112,17 @@ public class StaggerBounceSystem : ComponentSystem
 
                 // Heavy staggers (>=10) keep full speed and a big ground effect. Lighter ones lose
                 // 70% of their speed.
-                if (sgr.StaggerStrength >= 10)
+                if (stagger.StaggerStrength >= 10)
                     bigSpawnBounces.Add(spawn);
 
                 else vel *= 0.3f;
 
                 
                 //Calming down the staggerness
-                sgr.StaggerStrength *= 0.5f;
+                stagger.StaggerStrength *= 0.5f;
 
                 _toBounce.Velocities[i] = new Velocity { Value = vel };
-                _toBounce.Staggers[i] = sgr;
+                _toBounce.Staggers[i] = stagger;
                 _toBounce.Staminas[i] = stamina;
             }
         }
@@ -130,10 +130,10 @@ public class StaggerBounceSystem : ComponentSystem
 
         for (int i = 0; i < _groundedBouncers.Length; i++)
         {
-            var based = _groundedBouncers.Staggers[i];
+            var stagger = _groundedBouncers.Staggers[i];
             // True only on the first fixed step after landing, so landing effects fire once per
             // touchdown.
-            var recov = (timeNow - _groundedBouncers.Groundeds[i].LandedAt <= Time.fixedDeltaTime);
+            var justLanded = (timeNow - _groundedBouncers.Groundeds[i].LandedAt <= Time.fixedDeltaTime);
             var vel = _groundedBouncers.Velocities[i].asVector2();
             var spawn = new GroundHitSpawnData
             {
@@ -147,17 +147,17 @@ public class StaggerBounceSystem : ComponentSystem
             // The fighter rebounds off the ground if still staggered and falling fast, hit within
             // the last 0.1 s, or AlwaysStaggered. Enemy AI always rebounds, even with no stagger
             // strength.
-            if ((based.StaggerStrength > 0 &&
-                (vel.y < -3 || timeNow - based.LastHit <= 0.1f || em.HasComponent<AlwaysStaggered>(_groundedBouncers.Entities[i]))) ||
+            if ((stagger.StaggerStrength > 0 &&
+                (vel.y < -3 || timeNow - stagger.LastHit <= 0.1f || em.HasComponent<AlwaysStaggered>(_groundedBouncers.Entities[i]))) ||
                 em.HasComponent<EnemyAI>(_groundedBouncers.Entities[i]))
             {
                 //Physics cheating
-                vel = (math.normalize(based.staggerDir + _groundedBouncers.Groundeds[i].normal) *
-                             math.max(vel.magnitude, based.StaggerStrength) *
+                vel = (math.normalize(stagger.staggerDir + _groundedBouncers.Groundeds[i].normal) *
+                             math.max(vel.magnitude, stagger.StaggerStrength) *
                              0.6f);
                 spawn.normal = vel;
                 
-                if (_groundedBouncers.Velocities[i].y < -3 && recov)
+                if (_groundedBouncers.Velocities[i].y < -3 && justLanded)
                 {
                     smallSpawnBounces.Add(spawn);
                 }
@@ -167,11 +167,11 @@ public class StaggerBounceSystem : ComponentSystem
                 vel.x *= 0.3f; //Friction
             }
 
-            if (based.StaggerStrength >= 10)
+            if (stagger.StaggerStrength >= 10)
             {
                 // Heavy staggers moving into the ground on the landing frame are boosted 1.5× and
                 // get a big impact.
-                if (math.dot(_groundedBouncers.Groundeds[i].normal, vel.normalized) <= 0 && recov)
+                if (math.dot(_groundedBouncers.Groundeds[i].normal, vel.normalized) <= 0 && justLanded)
                 {
                     vel *= 1.5f;
                     bigSpawnBounces.Add(spawn);
@@ -179,11 +179,11 @@ public class StaggerBounceSystem : ComponentSystem
             }
 
             //Calming down the staggerness
-            based.StaggerStrength *= 0.5f;
-            based.staggerDir = vel.normalized;
+            stagger.StaggerStrength *= 0.5f;
+            stagger.staggerDir = vel.normalized;
 
             _groundedBouncers.Velocities[i] = new Velocity { Value = vel };
-            _groundedBouncers.Staggers[i] = based;
+            _groundedBouncers.Staggers[i] = stagger;
         }
 
         foreach (var spawn in smallSpawnBounces)

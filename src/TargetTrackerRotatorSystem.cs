@@ -14,11 +14,11 @@ public class TargetTrackerRotatorSystem : ComponentSystem {
 
     protected override void OnUpdate() {
         var t = Time.time;
-        var regisiteredEnemies = new List<Entity>();
+        var registeredEnemies = new List<Entity>();
         var spawns = new List<BlastSpawnData>();
 
         for ( int i = 0; i < _enemies.Length; i++ ) {
-            var oli = Vector3.zero;
+            var nearestPlayer = Vector3.zero;
             // With no players dist stays infinite, so the eye takes the out-of-range branch and
             // eases back to rest.
             float dist = Single.PositiveInfinity;
@@ -33,7 +33,7 @@ public class TargetTrackerRotatorSystem : ComponentSystem {
                 var diff = Vector2.Distance(pos, espos);
                 if ( diff < dist ) {
                     dist = diff;
-                    oli = pos;
+                    nearestPlayer = pos;
                 }
             }
 
@@ -46,7 +46,7 @@ public class TargetTrackerRotatorSystem : ComponentSystem {
                 // The direction points from the player to the eye, so LookRotation turns the eye's
                 // back toward the player. The 0.5 random jitter makes the aim wobble a little
                 // every frame.
-                var dir = (espos - oli + UnityEngine.Random.onUnitSphere * 0.5f).normalized;
+                var dir = (espos - nearestPlayer + UnityEngine.Random.onUnitSphere * 0.5f).normalized;
                 var rot = Quaternion.LookRotation(dir);
 
                 var rotationSpeed = _enemies.Enemies[i].HasTarget ? 1f : 10f;
@@ -92,21 +92,21 @@ public class TargetTrackerRotatorSystem : ComponentSystem {
         }
 
         for ( int i = 0; i < _sEnemies.Length; i++ ) {
-            regisiteredEnemies.Add(_sEnemies.Entities[i]);
+            registeredEnemies.Add(_sEnemies.Entities[i]);
             var pos = (Vector2)_sEnemies.Positions[i].Value;
             var staggered = _sEnemies.Staggereds[i];
 
             staggered.StaggerStrength = 5.0f;
 
             for ( int j = 0; j < _enemies.Length; j++ ) {
-                if ( regisiteredEnemies.Contains(_enemies.Entities[j]) ) {
+                if ( registeredEnemies.Contains(_enemies.Entities[j]) ) {
                     continue;
                 }
 
                 var staggeree = _enemies.Positions[j];
                 var diff = (Vector2)staggeree.Value - pos;
                 if ( diff.magnitude < 1.5f ) {
-                    regisiteredEnemies.Add(_enemies.Entities[j]);
+                    registeredEnemies.Add(_enemies.Entities[j]);
                     // The hit is added through PostUpdateCommands so the component lands after
                     // this update; adding it now would change the filters mid-loop. Because
                     // EnemyFilter excludes AttackLanded, a hit enemy drops out of tracking until
