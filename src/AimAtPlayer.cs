@@ -83,7 +83,6 @@ public class AimAtPlayer : MonoBehaviour {
 				// mirror via localScale keeps the horn upright on either side.
 				var sign = Mathf.Sign (target.x);
 				skullRotator.mix = Mathf.Lerp(skullRotator.mix, 0.5f, Time.deltaTime * 5.0f);
-				var angle = Mathf.Atan2 (sign * target.y, Mathf.Abs(target.x)) * Mathf.Rad2Deg;
 				// Rate 30 per second makes the turn nearly immediate while still smoothing small
 				// jumps.
 				transform.localRotation = Quaternion.Slerp (transform.localRotation, Quaternion.LookRotation(Vector3.forward, Vector2.Perpendicular(target) * sign), Time.deltaTime * 30);
@@ -95,7 +94,6 @@ public class AimAtPlayer : MonoBehaviour {
 				anim.Play ("TrumpetIdle");
 				var sign = Mathf.Sign (target.x);
 				skullRotator.mix = 0.1f;
-				var angle = Mathf.Atan2 (sign * target.y, Mathf.Abs(target.x)) * Mathf.Rad2Deg;
 				transform.localRotation = Quaternion.Slerp (transform.localRotation, Quaternion.LookRotation(Vector3.forward, Vector2.Perpendicular(target) * sign), Time.deltaTime * 30);
 				transform.localScale = new Vector3(-sign, 1, 1);
 				Skull.sprite = regSkull;
@@ -103,7 +101,6 @@ public class AimAtPlayer : MonoBehaviour {
 			break;
 			case TrumpetState.Aiming: {
 				var sign = Mathf.Sign (target.x);
-				var angle = Mathf.Atan2 (sign * target.y, Mathf.Abs(target.x)) * Mathf.Rad2Deg;
 				transform.localRotation = Quaternion.Slerp (transform.localRotation, Quaternion.LookRotation(Vector3.forward, Vector2.Perpendicular(target) * sign), Time.deltaTime * 30);
 				transform.localScale = new Vector3(-sign, 1, 1);
 				Skull.sprite = regSkull;

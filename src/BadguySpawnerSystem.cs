@@ -47,7 +47,7 @@ public class BadguySpawnerSystem : ComponentSystem {
 		// Instantiated after the loop so the injected spawner arrays are not changed while being
 		// iterated.
 		foreach (var spawn in newSpawns) {
-			var s = BadguySpawnSystem.SpawnAt (spawn.position, prefabHashes [spawn.hash]);
+			BadguySpawnSystem.SpawnAt (spawn.position, prefabHashes [spawn.hash]);
 		}
 	}
 }

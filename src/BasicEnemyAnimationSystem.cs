@@ -17,7 +17,6 @@ public class BasicEnemyAnimationSystem : ComponentSystem
 
 	protected override void OnUpdate ()
 	{
-		var time = Time.time;
 		var entityManager = World.Active.GetOrCreateManager<EntityManager> ();
 
 		for (int i = 0; i < _data.Length; i++) {

@@ -45,23 +45,14 @@ public class BlastAnimationSystem : ComponentSystem
 	{
 		var time = Time.time;
 		for (int i = 0; i < _data.Length; i++) {
-			float x, y;
-
-			{
-				var dir = _data.Blasters [i].direction;
-				x = dir.x;
-				y = dir.y;
-			}
-
-			var dir2 = _data.Blasters [i].direction;
+			var dir = _data.Blasters [i].direction;
 
 			var facing = _data.Animators [i].Facing;
-			dir2.x *= facing;
 
 
 			// Using |x| keeps the sprite upright, and facing mirrors the sign of y. E.g. direction
 			// (-0.7, 0.7) with facing -1 gives -45 degrees.
-			var rot = Mathf.Atan2 (facing * y, Mathf.Abs (x)) * Mathf.Rad2Deg;
+			var rot = Mathf.Atan2 (facing * dir.y, Mathf.Abs (dir.x)) * Mathf.Rad2Deg;
 			// Eases toward the target angle; at 60 fps, deltaTime*30 is 0.5, so it closes half the
 			// remaining turn each frame.
 			_data.Transforms [i].localRotation = Quaternion.Slerp (
@@ -84,23 +75,14 @@ public class BlastAnimationSystem : ComponentSystem
 
 
 		for (int i = 0; i < _fireballers.Length; i++) {
-			float x, y;
-
-			{
-				var dir = _fireballers.Fireballs [i].direction;
-				x = dir.x;
-				y = dir.y;
-			}
-
-			var dir2 = _fireballers.Fireballs [i].direction;
+			var dir = _fireballers.Fireballs [i].direction;
 
 			// Fireball facing is taken from the sprite flip.
 			var facing = _fireballers.Animators [i].anim.Sprite.FlipX ? -1f : 1f;
-			dir2.x *= facing;
 
 
 			// Halving y gives a shallower tilt than the beam.
-			var rot = Mathf.Atan2 (facing * y * 0.5f, Mathf.Abs (x)) * Mathf.Rad2Deg;
+			var rot = Mathf.Atan2 (facing * dir.y * 0.5f, Mathf.Abs (dir.x)) * Mathf.Rad2Deg;
 			_fireballers.Transforms [i].localRotation = Quaternion.Slerp (
 				_fireballers.Transforms [i].rotation,
 				Quaternion.Euler (0f, 0f, rot), Time.deltaTime * 30);

@@ -147,7 +147,6 @@ public static class BlastSpawnSystem
 		battleBlastStyler.speed = 0.5f;
 
 		Entity battleBlast = battleBlastObject.GetComponent<GameObjectEntity>().Entity;
-		Vector2 direction = data.direction;
 
 		// Add components based on data and position
 		Transform parentTransformA;
@@ -166,8 +165,6 @@ public static class BlastSpawnSystem
 			positionA = parentTransformA.position,
 			positionB = parentTransformB.position
 		};
-		// The distance between the two casters is computed but not stored.
-		float length = Vector3.Distance(geo.positionA, geo.positionB);
 
 
 		entityManager.AddComponentData(battleBlast, geo);

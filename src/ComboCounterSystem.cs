@@ -42,8 +42,7 @@ public class ComboCounterSystem : ComponentSystem
         var soundedAttackers = new List<Entity>();
         for (int i = 0; i < _missing.Length; i++)
         {
-            var commands = PostUpdateCommands;
-            commands.AddComponent(_missing.Entities[i], new ComboCounter { Value = 0, DecayTimer = decayTime});
+            PostUpdateCommands.AddComponent(_missing.Entities[i], new ComboCounter { Value = 0, DecayTimer = decayTime});
         }
         
         for (int i = 0; i < _decaying.Length; i++)

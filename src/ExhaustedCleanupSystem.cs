@@ -32,7 +32,6 @@ public class ExhaustedCleanupSystem : ComponentSystem
     /// </summary>
     protected override void OnUpdate()
     {
-        float dt = Time.deltaTime;
         for (int i = 0; i < _data.Length; i++)
         {
             var stam = _data.Staminas[i];

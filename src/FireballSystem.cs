@@ -86,15 +86,13 @@ public class FireballSystem : ComponentSystem
             // Commands are deferred, so the component is checked now. An existing Fireballing is
             // refreshed to a 0.05 s TTL rather than added twice.
             if (entityManager.HasComponent<Fireballing> (_data.Entities [i])) {
-				var ecb = PostUpdateCommands;
-				ecb.SetComponent (_data.Entities [i], new Fireballing {
+				PostUpdateCommands.SetComponent (_data.Entities [i], new Fireballing {
 					TTL = 0.05f,
 					direction = _data.Fireballs [i].Direction,
                     HeldTime = _data.Fireballs [i].HeldTime
 				});
 			} else {
-				var ecb = PostUpdateCommands;
-				ecb.AddComponent (_data.Entities [i], new Fireballing {
+				PostUpdateCommands.AddComponent (_data.Entities [i], new Fireballing {
                     TTL = 0.05f,
                     direction = _data.Fireballs [i].Direction,
                     HeldTime = _data.Fireballs[i].HeldTime

@@ -206,10 +206,6 @@ public static class GroundHitSpawnSystem
 
     public static void SpawnGroundHit(GroundHitSpawnData data)
     {
-        GameSettings settings = CRBootstrap.Settings;
-        GameObject hitEffect = settings.GroundHitPrefab;
-
-
         //this check here is purely to deform the terrain once.
         if (data.strength > 0.5f)
         {

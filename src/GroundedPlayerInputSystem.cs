@@ -97,7 +97,6 @@ public class GroundedPlayerInputSystem : ComponentSystem
         velocity.x *= 0.5f;
       }
 
-      float2 normal = _filter.Groundeds[i].normal;
       velocity.x = Mathf.Clamp(velocity.x, -10, 10);
       // Downward velocity is removed so a grounded player never moves into the ground; upward
       // speed is kept.

@@ -53,12 +53,6 @@ public class InputBufferSystem : ComponentSystem
 
 	protected override void OnUpdate()
 	{
-		var currentTime = Time.time;
-		// lastFrame and thisFrame are frame numbers at 60 per second; neither is used below.
-		var lastFrame = (int)math.floor(
-			(currentTime - (Time.fixedDeltaTime * CRBootstrap.Settings.InputBufferAmount)) * 60);
-		var thisFrame = (int)math.floor(currentTime * 60);
-
 		PlayerInput[] localSpecificInputs = new PlayerInput[_toBuffer.Length];
 		PlayerInput[] aiSpecificInputs = new PlayerInput[_aiPlayers.Length];
 

@@ -32,8 +32,7 @@ public class KeepStaggeredSystem : ComponentSystem
 		for (int i = 0; i < _nonStaggered.Length; ++i) {
 			// The new Staggered is added after the update, so the second loop below doesn't see it
 			// this frame.
-			var ecb = PostUpdateCommands;
-			ecb.AddComponent<Staggered>(_nonStaggered.Entities[i], new Staggered() { staggerDir = Vector2.up, StaggerStrength = _nonStaggered.Baselines[i].minStrength, LastHit = now, StartedAt = now, TTL = float.PositiveInfinity});
+			PostUpdateCommands.AddComponent<Staggered>(_nonStaggered.Entities[i], new Staggered() { staggerDir = Vector2.up, StaggerStrength = _nonStaggered.Baselines[i].minStrength, LastHit = now, StartedAt = now, TTL = float.PositiveInfinity});
 		}
 
 		for(int i = 0; i < _keepStaggered.Length; ++i) {

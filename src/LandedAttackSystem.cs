@@ -259,8 +259,7 @@ public class LandedAttackSystem : ComponentSystem
 
 
                 // Throws use a fixed hit-pause of 0.3 s no matter what the attack strength is.
-                float strength = 0.6f * 0.5f;
-                float lockTime = strength;
+                float lockTime = 0.6f * 0.5f;
                 PostUpdateCommands.AddComponent(_alsoToRemove.Entities[i], new HitLocked
                 {
                     point = (Vector2)_alsoToRemove.Positions[i].Value + _alsoToRemove.LandedAttacks[i].direction * 0.25f,

@@ -318,7 +318,6 @@ public class LocalPlayerInputSystem : ComponentSystem
 		for (var i = 0; i < _jumpers.Length; i++)
 		{
 			Player aPlayer = ReInput.players.GetPlayer(_jumpers.LocalInputs[i].controllerId);
-			float diff = time - _jumpers.Jumps[i].StartedAt;
 			aPlayer.SetVibration(0, 1f, Time.deltaTime * 2f);
 			aPlayer.SetVibration(1, 1f, Time.deltaTime * 2f);
 		}

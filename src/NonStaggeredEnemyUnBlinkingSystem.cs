@@ -23,7 +23,6 @@ public class NonStaggeredEnemyUnBlinkingSystem : ComponentSystem
 
 	protected override void OnUpdate ()
 	{
-		var time = Time.time;
 		// Hides the outline on anything that is not staggered, teching or invincible, which ends
 		// any blink from the other system.
 		for (int i = 0; i < _data.Length; i++) {

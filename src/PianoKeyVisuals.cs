@@ -40,7 +40,6 @@ public class PianoKeyVisuals : MonoBehaviour {
 
 	// Update is called once per frame
 	void Update () {
-		float dt = Time.deltaTime;
 		// One sine cycle spans the line before Octaves scales it. Resolution must be at least 2,
 		// or this divides by zero.
 		float freq = (Mathf.PI * 2.0f) / (Resolution - 1);

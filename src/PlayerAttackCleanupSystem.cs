@@ -28,7 +28,6 @@ public class PlayerAttackCleanupSystem : ComponentSystem
     [Inject] private GrabFilter _grabs;
     protected override void OnUpdate()
     {
-        float time = Time.time;
         
         // Shared across attacks and grabs, so an entity is hit by at most one attack or grab per
         // update; attacks are processed first and therefore take precedence over grabs.

@@ -68,8 +68,6 @@ public class PlayerBlockingSystem : ComponentSystem
     
     protected override void OnUpdate()
     {
-        float time = Time.time;
-
         var grabSpawns = new List<PlayerAttackSpawnData>();
         
         for (int i = 0; i < _unblock.Length; i++)

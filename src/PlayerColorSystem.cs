@@ -106,8 +106,7 @@ public class ColorPlayerSystem : ComponentSystem
 
 			// Goes through PostUpdateCommands because structural changes can't happen while
 			// iterating injected arrays.
-			var ecb = PostUpdateCommands;
-			ecb.AddComponent<PlayerColored>(_data.Entities[index], new PlayerColored());
+			PostUpdateCommands.AddComponent<PlayerColored>(_data.Entities[index], new PlayerColored());
 		}
     }
 }

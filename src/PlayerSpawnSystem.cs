@@ -44,7 +44,6 @@ public class PlayerSpawnSystem : ComponentSystem
 	int gameOverFrames = 0;
 
 	protected override void OnUpdate() {
-		List<float> positions;
 		List<Entity> toSpawn;
 		List<Entity> toSpawnWithBoom;
 		List<Entity> toDestroy;
@@ -52,7 +51,6 @@ public class PlayerSpawnSystem : ComponentSystem
 
 		// The lists are filled during the scan and acted on afterwards, so spawning and destroying
 		// never change the injected arrays mid-loop.
-		positions = new List<float>();
 		toSpawn = new List<Entity>();
 		toSpawnWithBoom = new List<Entity>();
 		toDestroy = new List<Entity>();
@@ -196,7 +194,6 @@ public class PlayerSpawnSystem : ComponentSystem
 			contactFilter = new ContactFilter2D();
 			contactFilter.useTriggers = true;
 			contactFilter.SetLayerMask(-3);
-			Collider2D[] cols = new Collider2D[1];
 			while (loopCount < 30 && !startSafe) {
 				loopCount += 1;
 				startPosition.x = UnityEngine.Random.Range(-11.0f, 11.0f);

@@ -70,7 +70,7 @@ public class PlayerStaticAttackSystem : ComponentSystem
                     var results = new Collider2D[3];
                     
                     Physics2D.OverlapCircleNonAlloc(_attacks.Positions[i].Value,
-                        0.45f, results, (int)(CRBootstrap.Settings.groundMask | CRBootstrap.Settings.enemyMask | CRBootstrap.Settings.playerMask));
+                        0.45f, results, CRBootstrap.Settings.groundMask | CRBootstrap.Settings.enemyMask | CRBootstrap.Settings.playerMask);
 
                     foreach (var hit in results)
                     {

@@ -224,7 +224,6 @@ public class UnBounceSystem : ComponentSystem
 
     protected override void OnUpdate()
     {
-        var delta = Time.deltaTime;
         // Clears CanRecover from everyone not staggered, so the flag lasts only while a stagger is
         // active.
         for (int i = 0; i < _bouncers.Length; i++)

@@ -83,8 +83,7 @@ public class StaggeredEnemyBlinkingSystem : ComponentSystem
 		// Entities that have an outline component but no PlayerOutlineColor get one at alpha 1.
 		// The add is deferred, so they only join the blink filters on a later frame.
 		for (int i = 0; i < _missing.Length; i++) {
-			var ecb = PostUpdateCommands;
-			ecb.AddComponent (_missing.Entities [i], new PlayerOutlineColor {alpha = 1});
+			PostUpdateCommands.AddComponent (_missing.Entities [i], new PlayerOutlineColor {alpha = 1});
 		}
 	}
 }

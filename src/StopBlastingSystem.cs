@@ -50,8 +50,6 @@ public class StopBlastingSystem : ComponentSystem
 	{
 		var deltaTime = Time.fixedDeltaTime;
 
-		var blasts = new List<BlastSpawnData> ();
-
 		for (int i = 0; i < _data.Length; i++) {
 			var ttl = _data.Blasters [i].TTL;
 

@@ -111,8 +111,7 @@ public class TargetTrackerRotatorSystem : ComponentSystem {
                     // this update; adding it now would change the filters mid-loop. Because
                     // EnemyFilter excludes AttackLanded, a hit enemy drops out of tracking until
                     // that component is removed.
-                    var currentCommand = PostUpdateCommands;
-                    currentCommand.AddComponent(_enemies.Entities[j], new AttackLanded {
+                    PostUpdateCommands.AddComponent(_enemies.Entities[j], new AttackLanded {
                         attacker = _sEnemies.Entities[i],
                         AttackStrength = staggered.StaggerStrength * 2,
                         direction = diff.normalized,

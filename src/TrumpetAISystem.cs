@@ -145,8 +145,7 @@ public class TrumpetAISystem : ComponentSystem {
 				// Adding through the command buffer defers the structural change until after
 				// iteration; the HasComponent check keeps it from being queued twice.
 				if (!em.HasComponent<Flying> (_trumpets.Entities [i])) {
-					EntityCommandBuffer ecb = PostUpdateCommands;
-					ecb.AddComponent<Flying> (_trumpets.Entities [i], new Flying ());
+					PostUpdateCommands.AddComponent<Flying> (_trumpets.Entities [i], new Flying ());
 				}
 			}
 
@@ -222,8 +221,7 @@ public class TrumpetAISystem : ComponentSystem {
 			// Only dies once grounded and out of stamina; the entity is destroyed through the
 			// command buffer and AimAtPlayer plays the death on its next Update.
 			if (grounded && stamina.currentStamina <= 0.0f) {
-				EntityCommandBuffer ecb = PostUpdateCommands;
-				ecb.DestroyEntity(_staggeredTrumpets.Entities[i]);
+				PostUpdateCommands.DestroyEntity(_staggeredTrumpets.Entities[i]);
 				_staggeredTrumpets.Aimers[i].isDead = true;
 			}
 			_staggeredTrumpets.Aimers [i].changeTimer = 0.5f;
@@ -232,7 +230,6 @@ public class TrumpetAISystem : ComponentSystem {
 			{
 				_staggeredTrumpets.Jigglers [i].offset = Random.insideUnitCircle * 0.05f;
 			}
-			var pos = _staggeredTrumpets.Transforms[i].position;
 		}
 
 		// Blasts are spawned after all loops so no entity is created while the filter arrays are
