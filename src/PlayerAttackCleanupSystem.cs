@@ -117,7 +117,7 @@ public class PlayerAttackCleanupSystem : ComponentSystem
         {
             var grab = _grabs.Grabs[i];
             var found = Physics2D.OverlapCircleAll(grab.Position, grab.Radius, grab.MaskLayers);
-            var shouldSpawnGround = false;
+            var grabLanded = false;
             var dir = Vector2.zero;
             foreach (var col in found)
             {
@@ -125,7 +125,7 @@ public class PlayerAttackCleanupSystem : ComponentSystem
                 
                 // Once one grab lands, the remaining colliders for this grab are ignored, so a
                 // grab takes one target.
-                if (shouldSpawnGround == false && goEntity != null)
+                if (grabLanded == false && goEntity != null)
                 {
                     if(!manager.Exists(goEntity.Entity) || goEntity.Entity == grab.owner || goEntity.Entity == _grabs.Entities[i] || manager.HasComponent<Stamina>(goEntity.Entity) == false)
                         continue;
@@ -154,7 +154,7 @@ public class PlayerAttackCleanupSystem : ComponentSystem
                                 HitAt = Time.time,
                                 AttackStrength = grab.Damage, attacker = grab.owner
                             });
-                            shouldSpawnGround = true;
+                            grabLanded = true;
                     }
                 }
             }

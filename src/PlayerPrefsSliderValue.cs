@@ -16,10 +16,10 @@ public class PlayerPrefsSliderValue : MonoBehaviour {
 			return;
 		}
 		if(!changeOnStart) {
-			var temp = slider.onValueChanged;
+			var listeners = slider.onValueChanged;
 			slider.onValueChanged = new Slider.SliderEvent();
 			slider.value = val;
-			slider.onValueChanged = temp;
+			slider.onValueChanged = listeners;
 		} else {
 			slider.value = val;
 		}

@@ -190,10 +190,6 @@ public class PlayerSpawnSystem : ComponentSystem
 		if (!CRBootstrap.Settings.NonRandomStartPosition) {
 			int loopCount = 0;
 			bool startSafe = false;
-			ContactFilter2D contactFilter;
-			contactFilter = new ContactFilter2D();
-			contactFilter.useTriggers = true;
-			contactFilter.SetLayerMask(-3);
 			while (loopCount < 30 && !startSafe) {
 				loopCount += 1;
 				startPosition.x = UnityEngine.Random.Range(-11.0f, 11.0f);

@@ -58,7 +58,7 @@ public class PlayerStaticAttackSystem : ComponentSystem
                 // lasts.
                 _attacks.Velocities[i] = new Velocity(dir.normalized * 10f);
                 
-                var directionWasSpawned = false;
+                var attackWasSpawned = false;
                 
                 var groundData = new GroundHitSpawnData();
                 // hasSpawned starts at -1; after a hit is spawned it is set to 1 and later updates
@@ -94,7 +94,7 @@ public class PlayerStaticAttackSystem : ComponentSystem
                                 position = (Vector2)_attacks.Positions[i].Value,
                                 Radius = 0.6f
                             };
-                            directionWasSpawned = true;
+                            attackWasSpawned = true;
                             // Several entity colliders can each queue an attack in the same
                             // update; the flag only stops later updates.
                             att.hasSpawned = 1;
@@ -124,7 +124,7 @@ public class PlayerStaticAttackSystem : ComponentSystem
                 
                 // A ground hit is spawned only when no entity was hit; Originator matching this
                 // entity shows groundData was filled in this update.
-                if (directionWasSpawned == false && groundData.Originator == _attacks.Entities[i])
+                if (attackWasSpawned == false && groundData.Originator == _attacks.Entities[i])
                 {
                     groundSpawns.Add(groundData);
                     // Marked spawned so the ground hit does not repeat; if nothing at all was

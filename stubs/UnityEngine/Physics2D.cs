@@ -74,7 +74,6 @@ namespace UnityEngine
 
 	public struct ContactFilter2D
 	{
-		public bool useTriggers;
 		public LayerMask layerMask;
 
 		public void SetLayerMask(LayerMask layerMask) { this.layerMask = layerMask; }
